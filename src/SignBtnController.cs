@@ -1,0 +1,38 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+
+public class SignBtnController : MonoBehaviour {
+
+    public string scencName = "SignScene";
+
+	// Use this for initialization
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+    void Awake()
+    {
+        gameObject.GetComponent<Button>().onClick.AddListener(
+            delegate ()
+            {
+                btnClick(gameObject);
+            }
+        );
+    }
+
+    void btnClick(GameObject button)
+    {
+        string levelName = Application.loadedLevelName;
+        if (levelName != scencName)
+        {
+            UnitySingleton<CourseController>.Instance.RecordPos();
+            SceneManager.LoadScene(scencName);
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using UnityEngine;
+
+public class DriftAnimations : MonoBehaviour
+{
+	public int RangeX = 20;
+	public int RangeY = 20;
+	public float speed = 1f;
+
+	bool moveIng = false;
+	Vector3 targetPoint;
+	Vector3 myPoint;
+    
+	// Use this for initialization
+	void Start ()
+	{
+   
+	}
+   
+	// Update is called once per frame
+	void Update ()
+	{
+		if (!moveIng) {
+			getTargetPoint ();
+			moveIng = true; 
+			Invoke ("updatePosition",0.1f);
+		}
+
+	}
+   
+	void getTargetPoint()
+	{
+		int offsetX = UnityEngine.Random.Range (-RangeX, RangeX);
+		int offsetY = UnityEngine.Random.Range (-RangeY, RangeY);
+		targetPoint = myPoint;
+
+		targetPoint.x += offsetX;
+		targetPoint.y += offsetY;
+
+	}
+	void Awake()
+	{
+		myPoint = this.transform.localPosition;
+	}
+
+	void updatePosition()
+	{
+		Vector3 tmp = this.transform.localPosition;
+		if (tmp.x > targetPoint.x) {
+			tmp.x -= speed;
+		} else if (tmp.x < targetPoint.x) {
+			tmp.x += speed;
+		}
+		if (tmp.y > targetPoint.y) {
+			tmp.y -= speed;
+		} else if (tmp.y < targetPoint.y) {
+			tmp.y += speed;
+		}
+
+		if (tmp.x == targetPoint.x && tmp.y == targetPoint.y) {
+			moveIng = false;
+		} else {
+			this.transform.localPosition = tmp;
+			Invoke ("updatePosition",0.1f);
+		}
+	}
+}
