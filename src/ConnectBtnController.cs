@@ -45,7 +45,7 @@ public class ConnectBtnController : MonoBehaviour {
     private void refreshBtnStatus() {
         Image img1 = gameObject.GetComponent<Button>().GetComponent<Image>();
         conType = GlobalDataHandle.ConnectType;
-        if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NULL) {
+        if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE) {
             if (img1 != null) {
                 img1.sprite = Resources.Load<Sprite>("Texture/CommonUI/BlueTooth/已连接");
             }
@@ -62,7 +62,7 @@ public class ConnectBtnController : MonoBehaviour {
             string typeStr = "usb";
             if (Application.platform == RuntimePlatform.Android) {
                 up.SetPianoConnType(typeStr);
-                if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.NULL) {
+                if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.NONE) {
                     KbdReciver.Instance.connect(typeStr);
                 }
             } 
@@ -100,7 +100,7 @@ public class ConnectBtnController : MonoBehaviour {
 
         // IOS运行,只能打开连接界面
         if (Application.platform == RuntimePlatform.IPhonePlayer) {
-            if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.NULL) {
+            if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.NONE) {
                 InitBleDriver();
                 btPanel.SetActive(true);
                 tgBT.gameObject.SetActive(false);

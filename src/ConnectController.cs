@@ -7,7 +7,7 @@ public class ConnectController : MonoBehaviour {
 	void Start () {
         gameObject.GetComponent<Button>().onClick.AddListener(() => { BtnClick(); });
         CommonInformation.Instance.ConnectStateChange += BleConnectListener;
-	    if(GlobalDataHandle.ConnectType != ConnectType.non)
+	    if(GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE)
 	    {
             Image bg = gameObject.GetComponent<Button>().GetComponent<Image>();
             if (bg != null)
@@ -24,7 +24,7 @@ public class ConnectController : MonoBehaviour {
 
     void BtnClick()
     {
-        if (GlobalDataHandle.ConnectType != ConnectType.non)
+        if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE)
         {
             ToastMessage.ShowMessage("已连接设备", null, 2000);
         }
@@ -36,7 +36,7 @@ public class ConnectController : MonoBehaviour {
 
     void BleConnectListener()
     {
-        if (GlobalDataHandle.ConnectType != ConnectType.non)
+        if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE)
         {
             Image bg = gameObject.GetComponent<Button>().GetComponent<Image>();
             if (bg != null)

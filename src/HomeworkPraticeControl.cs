@@ -99,7 +99,7 @@ public class HomeworkPraticeControl : MonoBehaviour
     {
         Debug.Log("HomeworkPraticeControl begin");
         //钢琴初始化
-        if (GlobalDataHandle.ConnectType != PIANO_CONN_TYPE.NOT_CONNECTED)
+        if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE)
         {
             string pianoType = GlobalDataHandle.getUserPreferenceUtil.GetPianoConnType();
             if (pianoType == "usb") //USB连接方式，需要再connect
@@ -270,7 +270,7 @@ public class HomeworkPraticeControl : MonoBehaviour
     {
         if (!isPlaying)
         {   //未演奏，初始化，准备开始演奏
-            if (GlobalDataHandle.ConnectType == PIANO_CONN_TYPE.NOT_CONNECTED && Application.platform != RuntimePlatform.OSXEditor)
+            if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.NONE && Application.platform != RuntimePlatform.OSXEditor)
             {
                 ToastMessage.ShowMessage("请先返回主界面连接钢琴", "Canvas");
                 if (GlobalDataHandle.SelectedMusicNotice.type != PRATICE_TYPE.INTERACTION)

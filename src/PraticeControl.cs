@@ -139,7 +139,7 @@ public class PraticeControl : MonoBehaviour
     void Start()
     {
 
-        if (GlobalDataHandle.ConnectType == CONN_TYPE.USB)
+        if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.USB)
         {
             var type = GlobalDataHandle.getUserPreferenceUtil.GetPianoConnType();
             if (type == "usb")
@@ -213,7 +213,7 @@ public class PraticeControl : MonoBehaviour
         }
 
         currentScore = new Score(xmlText);
-        speed = courseData.musicInfo[GlobalDataHandle.SelectedMusicIndex].speed;
+        speed = (float)courseData.musicInfo[GlobalDataHandle.SelectedMusicIndex].speed;
 
         ScoreDatabase dataBase = new ScoreDatabase(resourcePath.dbPath);
         dbTimeLine = dataBase.GetTimeLineTable();
@@ -529,7 +529,7 @@ public class PraticeControl : MonoBehaviour
     {
         if (!isPlaying)
         {
-            if (GlobalDataHandle.ConnectType == CONN_TYPE.USB && Application.platform != RuntimePlatform.OSXEditor)
+            if (GlobalDataHandle.ConnectType == CommonInformation.ConnectType.NONE && Application.platform != RuntimePlatform.OSXEditor)
             {
                 ToastMessage.ShowMessage("请先返回主界面连接钢琴", "Canvas", 2000);
                 return;

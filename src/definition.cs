@@ -2,12 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /*--------------------------枚举-------------------------*/
-public enum PRATICE_TYPE
-{
-	NORMAL,				// 常规练习
-	PK,					// pk
-	INTERACTION			// 师生互动
-}
 
 
 /*---------------------------类-------------------------*/
@@ -291,10 +285,10 @@ public class ConfigDataHandle : MonoBehaviour
 /*---------------------------类-------------------------*/
 public class GlobalInfomationUtilClass : MonoBehaviour
 {
-	private static string dns="app.example";
-	private static string updateDns="app.example";
-	private static string port="80";
-	private static string updatePort="80";
+	private static string dns=System.Environment.GetEnvironmentVariable("PIANO_SERVER_HOST")??"app.example";
+	private static string updateDns=System.Environment.GetEnvironmentVariable("PIANO_SERVER_HOST")??"app.example";
+	private static string port=System.Environment.GetEnvironmentVariable("PIANO_SERVER_PORT")??"80";
+	private static string updatePort=System.Environment.GetEnvironmentVariable("PIANO_SERVER_PORT")??"80";
 
 	private static string baseUrl="http://"+dns+":"+port+"/iknow";
 	private static string baseUpdateUrl="http://"+updateDns+":"+updatePort+"/iknow";

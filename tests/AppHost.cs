@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Server;
+using UnityEngine;
+
+// The host's part for the tests (DESIGN.md, The host's part): one web backend stand-in for the whole run, whose
+// address the app reads at start, and each screen built as its scene would be.
+public static class AppHost
+{
+    public static readonly WebBackend Server = StartServer();
+
+    static WebBackend StartServer()
+    {
+        WebBackend server = WebBackend.Start(0);
+        Environment.SetEnvironmentVariable("PIANO_SERVER_HOST", "127.0.0.1");
+        Environment.SetEnvironmentVariable("PIANO_SERVER_PORT", server.Port.ToString());
+        return server;
+    }
+
+    // A new scene: the engine reset, a new persistent data folder (and so new preferences), the main camera, the
+    // canvas toasts go to, and the kept objects the app's static constructors made once.
+    public static void NewScene()
+    {
+        Host.Reset();
+        Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        typeof(GlobalDataHandle).GetField("userPreferenceUtil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        new GameObject("Canvas").AddComponent<Canvas>();
+        CommonInformation.Instance = Kept("CommonInformation").AddComponent<CommonInformation>();
+        AndroidReturnEvent.Instance = Kept("AndroidReturnEvent").AddComponent<AndroidReturnEvent>();
+    }
+
+    static GameObject Kept(string name)
+    {
+        GameObject go = new GameObject(name);
+        UnityEngine.Object.DontDestroyOnLoad(go);
+        return go;
+    }
+
+    // A screen's root, inactive until the host has set it up.
+    public static GameObject Screen(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    public static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go;
+    }
+
+    public static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
+
+    public static string Toast()
+    {
+        GameObject text = GameObject.Find("Canvas/ToastMessage(Clone)/Panel/Text");
+        return text == null ? null : text.GetComponent<UnityEngine.UI.Text>().text;
+    }
+}
