@@ -10,6 +10,12 @@ public static class AppHost
 {
     public static readonly WebBackend Server = StartServer();
 
+    // A static constructor makes the server start on the first use of AppHost (e.g. NewScene), before the app
+    // reads its address; without one the runtime may start it only when Server itself is read.
+    static AppHost()
+    {
+    }
+
     static WebBackend StartServer()
     {
         WebBackend server = WebBackend.Start(0);
