@@ -10,6 +10,9 @@ public static class AppHost
 {
     public static readonly WebBackend Server = StartServer();
 
+    // Explicit, so that the server starts (and its address is set) on the first use of any member, e.g. NewScene.
+    static AppHost() { }
+
     static WebBackend StartServer()
     {
         WebBackend server = WebBackend.Start(0);
