@@ -10,11 +10,8 @@ public static class AppHost
 {
     public static readonly WebBackend Server = StartServer();
 
-    // A static constructor makes the server start on the first use of AppHost (e.g. NewScene), before the app
-    // reads its address; without one the runtime may start it only when Server itself is read.
-    static AppHost()
-    {
-    }
+    // Explicit, so that the server starts (and its address is set) on the first use of any member, e.g. NewScene.
+    static AppHost() { }
 
     static WebBackend StartServer()
     {
