@@ -162,7 +162,8 @@ public class SocketConnect : MonoBehaviour {
 
     private void ConnectCallback(IAsyncResult asyncConnect)
     {
-        socket.EndConnect(asyncConnect);
+        // A failed connect throws here; the thread pool must not see it (it ends the process outside Unity).
+        try { socket.EndConnect(asyncConnect); } catch (Exception e) { Debug.Log(e.Message); }
 
         if (this.socket == null || !this.socket.Connected)
         {
