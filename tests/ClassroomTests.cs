@@ -18,8 +18,8 @@ public class ClassroomTests : IDisposable
     readonly int heartbeatLeaveTime = WholeDefine.HEARTBEAT_LEAVE_TIME;
     readonly int connectListenTime = WholeDefine.CONNECT_LISTEN_TIME;
 
-    // The socket classes' static constructors made their kept objects once; the engine reset ends them, so each
-    // test makes them again as those constructors do.
+    // The socket classes' static constructors make their kept objects once (reading the instances runs them before
+    // the reset); the engine reset ends those objects, so each test makes them again as the constructors do.
     public ClassroomTests()
     {
         object[] made = { SocketConnect.instance, CommandController.instance, CMD_ClassRoomController.instance, InteractionController.instance };
