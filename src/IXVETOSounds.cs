@@ -33,7 +33,7 @@ public class IXVETOSounds : MonoBehaviour {
             return;
         }
         for (int i = 0; i < audios.Length; i++) {
-            if (audios[i].name == soundsName) {
+            if (audios[i].clip.name == soundsName) {
                 if (isDestroyImmediately) {
                     Destroy(audios[i]);//销毁指定语音组件
                 }

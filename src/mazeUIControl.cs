@@ -125,6 +125,8 @@ public class mazeUIControl : MonoBehaviour {
 		btnAnswer1_A.gameObject.SetActive(false);
 		btnAnswer1_B.gameObject.SetActive(false);
 		waitForAnswer = false;
+		currentQuestion++;
+		targetWayPoint++;
 	}
 
 	public void selAnswer1B()
