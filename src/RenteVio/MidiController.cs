@@ -10,7 +10,7 @@ namespace RenteVio{
 	/// Midi 总控 all about Midi
 	/// </summary>
 	public class MidiController{
-		static SynthUtil _synUtil = new SynthUtil();
+		static SynthUtil _synUtil = new GameObject("SynthUtil").AddComponent<SynthUtil>();
 		/// <summary>
 		/// The metronome.
 		/// </summary>

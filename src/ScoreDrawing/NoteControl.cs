@@ -16,24 +16,26 @@ public class NoteControl : MonoBehaviour
         get { return GetComponent<Image>(); }
     }
 
-    // 演奏到该音符(show)或该音符结束时的颜色
+    private Color statusColor = normalColor;
+
+    // 演奏到该音符时(show)以光标颜色显示，光标离开后恢复音符的判定颜色
     public void SetCursor(Note note, bool show, Color color)
     {
-        NoteImage.color = color;
+        NoteImage.color = show ? color : statusColor;
     }
 
     public void SetNormalColor()
     {
-        NoteImage.color = normalColor;
+        NoteImage.color = statusColor = normalColor;
     }
 
     public void SetHighLightColor()
     {
-        NoteImage.color = highLightColor;
+        NoteImage.color = statusColor = highLightColor;
     }
 
     public void SetFaultColor()
     {
-        NoteImage.color = faultColor;
+        NoteImage.color = statusColor = faultColor;
     }
 }
