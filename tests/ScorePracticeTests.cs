@@ -58,7 +58,10 @@ public class ScorePracticeTests
     {
         Image[] images = new Image[4];
         for (int i = 0; i < 4; i++)
+        {
             images[i] = AppHost.Child<Image>(screen, "start" + i);
+            images[i].gameObject.SetActive(false);
+        }
         return images;
     }
 
@@ -119,17 +122,38 @@ public class ScorePracticeTests
         Assert.Equal("开始-滑动", control.btnStart.GetComponent<Image>().sprite.name);
         Assert.Contains(AndroidHost.Calls, c => c.Item1 == "MicrophoneRecordStart");
         Assert.Contains(AndroidHost.Calls, c => c.Item1 == "MicrophoneRecordStop");
+        GameObject.Find("Control").SendMessage("RecordListener", "/rec.mp3");
+        Assert.True(control.btnCommit.gameObject.activeSelf);
+        Assert.False(control.txtMp3Saving.gameObject.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
 
-    // J17: a classroom lesson (any course loads the bundled one) starts 8 s after the teacher's start without a
+    // J17: homework without a piano says so and does not start; the accompaniment and metronome switches.
+    [Fact]
+    public void HomeworkWithoutPianoDoesNotStart()
+    {
+        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
+        HomeworkPraticeControl control = BuildScreen(PRATICE_TYPE.HOMEWORK);
+        Host.Step();
+        Host.Click(control.btnStart.gameObject);
+        Assert.True(Host.StepUntil(() => AppHost.Toast() == "请先返回主界面连接钢琴", 2));
+        Assert.Null(control.btnStart.GetComponent<Image>().sprite);
+        Assert.False(control.start1Arr[0].gameObject.activeSelf);
+        Assert.True(Host.Click(control.btnAccompanimentState.gameObject));
+        Assert.True(GameObject.Find("accompaniment").GetComponent<AudioSource>().mute);
+        Assert.Equal("伴奏-关闭", control.btnAccompanimentState.GetComponent<Image>().sprite.name);
+        Assert.True(Host.Click(control.btnMetro.gameObject));
+        Assert.Equal("节拍器-关闭", control.btnMetro.GetComponent<Image>().sprite.name);
+    }
+
+    // J17: a classroom lesson (the bundled course, loaded from Resources) starts 8 s after the teacher's start without a
     // piano, disables its buttons and at its end sends the interaction-complete request.
     [Fact]
     public void ClassroomLessonStartsByItselfAndReportsItsEnd()
     {
         GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
         ClassroomServer server = new ClassroomServer("一班", 0, new List<ClassChild>());
-        server.AnnouncePort = 9;
+        server.AnnouncePort = 9; // the class list is not this test's: announce to the discard port
         server.Start();
         try
         {
