@@ -10,6 +10,9 @@ public static class AppHost
 {
     public static readonly WebBackend Server = StartServer();
 
+    // Declared so that the first NewScene starts the backend before the app reads its address, not the first use of Server.
+    static AppHost() { }
+
     static WebBackend StartServer()
     {
         WebBackend server = WebBackend.Start(0);

@@ -1,0 +1,199 @@
+using System;
+using System.Globalization;
+using System.IO;
+using LitJson;
+using Server;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class HomeworkTests
+{
+    // Logs in through the app's own request, as the log-in screen does, so that later requests carry a token.
+    internal static void LogIn(string user, string password)
+    {
+        new GameObject("Login").AddComponent<LoginRequest>();
+        bool done = false;
+        UnitySingleton<LoginRequest>.Instance.Request(user, password, data => done = true);
+        Assert.True(Host.StepUntil(() => done, 5));
+    }
+
+    static HomeworkController HomeworkScreen()
+    {
+        GameObject screen = AppHost.Screen("Homework");
+        GameObject requests = AppHost.Child(screen, "Requests");
+        requests.AddComponent<HomeworkUpdateRequest>();
+        requests.AddComponent<CourseUpdateRequest>();
+        requests.AddComponent<LKConfigRequest>();
+        HomeworkController home = screen.AddComponent<HomeworkController>();
+        home.Content = AppHost.Child<RectTransform>(screen, "Content").gameObject;
+        home.CloseBtn = AppHost.Child<Button>(screen, "Close");
+        home.UpdataBtn = AppHost.Child<Button>(screen, "Refresh");
+        home.CourseUpdatePanl = AppHost.Child(screen, "CourseUpdatePanl");
+        home.CourseUpdatePanl.SetActive(false);
+        screen.SetActive(true);
+        return home;
+    }
+
+    static string Text(Transform item, string child)
+    {
+        return item.Find(child).GetComponent<Text>().text;
+    }
+
+    // J22: the list shows the server's homework (name, dates, progress, tick when done); refresh asks again.
+    [Fact]
+    public void HomeworkListShowsServerHomeworkAndRefreshAsksAgain()
+    {
+        AppHost.NewScene();
+        LogIn("xiaogang", "112233");
+        HomeworkController home = HomeworkScreen();
+        Transform content = home.Content.transform;
+        Assert.True(Host.StepUntil(() => content.childCount == 2, 5));
+        Transform first = content.GetChild(0);
+        Transform second = content.GetChild(1);
+        Assert.Equal("小小音阶", Text(first, "NameText"));
+        Assert.Equal("2025-06-02", Text(first, "BeginText"));
+        Assert.Equal("2025-06-08", Text(first, "EndText"));
+        Assert.Equal("0/3", Text(first, "ProText"));
+        Assert.False(first.Find("bg").gameObject.activeSelf);
+        Assert.False(second.Find("bgGou").gameObject.activeSelf);
+        Assert.Equal(240f, content.GetComponent<RectTransform>().sizeDelta.y);
+
+        AppHost.Server.Uploads.Add(new Upload { username = "xiaogang", homeworkId = 2 });
+        Assert.True(Host.Click(home.UpdataBtn.gameObject));
+        Assert.True(Host.StepUntil(() => second == null && content.childCount == 2, 5));
+        second = content.GetChild(1);
+        Assert.Equal("1/1", Text(second, "ProText"));
+        Assert.True(second.Find("bgGou").gameObject.activeSelf);
+    }
+
+    // J22: a click on an item of a current course checks for updates and opens its practice.
+    [Fact]
+    public void HomeworkClickOnCurrentCourseOpensPractice()
+    {
+        AppHost.NewScene();
+        LogIn("xiaogang", "112233");
+        // The course as a download leaves it: the server's version 2 in the persistent data folder.
+        string config = File.ReadAllText(Path.Combine(Host.ResourcesRoot, "ConfigFile/Config0101/Config.txt"));
+        Directory.CreateDirectory(Path.Combine(Host.PersistentDataPath, "Config0101"));
+        File.WriteAllText(Path.Combine(Host.PersistentDataPath, "Config0101/Config.txt"), config.Replace("\"version\": 1", "\"version\": 2"));
+        HomeworkController home = HomeworkScreen();
+        bool configured = false;
+        UnitySingleton<LKConfigRequest>.Instance.Request(data => configured = true);
+        Transform content = home.Content.transform;
+        Assert.True(Host.StepUntil(() => configured && content.childCount == 2, 5));
+
+        Assert.True(Host.Click(content.GetChild(0).Find("Btn").gameObject));
+        Assert.True(Host.StepUntil(() => Host.Scene == "LoadingScene", 5));
+        Assert.Equal(1, GlobalDataHandle.SelectedBook);
+        Assert.Equal(1, GlobalDataHandle.SelectedCourse);
+        Assert.Equal(0, GlobalDataHandle.SelectedMusicIndex);
+        Assert.Equal(1, GlobalDataHandle.SelectedMusicNotice.homeworkID);
+        Assert.Equal("NormalPratice", MainSceneTests.Loaded());
+    }
+
+    static SignController SignScreen()
+    {
+        GameObject screen = AppHost.Screen("Sign");
+        GameObject requests = AppHost.Child(screen, "Requests");
+        requests.AddComponent<DailySignRequest>();
+        requests.AddComponent<DailySignHistoryRequest>();
+        SignController sign = screen.AddComponent<SignController>();
+        sign.LeftBtn = AppHost.Child<Button>(screen, "Left");
+        sign.RightBtn = AppHost.Child<Button>(screen, "Right");
+        sign.SignBtn = AppHost.Child<Button>(screen, "Sign");
+        sign.CloseBtn = AppHost.Child<Button>(screen, "Close");
+        sign.DateTxt = AppHost.Child<Text>(screen, "Date");
+        sign.MonTxt = AppHost.Child<Text>(screen, "Mon");
+        for (int i = 0; i < 42; i++)
+        {
+            GameObject day = AppHost.Child(screen, "Day" + i);
+            AppHost.Child<Text>(day, "NumTxt");
+            AppHost.Child(day, "SignPanl");
+            sign.DayPanlList.Add(day);
+        }
+        screen.SetActive(true);
+        Host.Step();
+        return sign;
+    }
+
+    static void AssertMonth(SignController sign, DateTime month)
+    {
+        int first = (int)month.DayOfWeek;
+        int days = DateTime.DaysInMonth(month.Year, month.Month);
+        Assert.Equal(month.Year + "年" + month.Month + "月/", sign.DateTxt.text);
+        Assert.Equal(month.ToString("MMMM", CultureInfo.InvariantCulture), sign.MonTxt.text);
+        for (int i = 0; i < 42; i++)
+        {
+            bool shown = i >= first && i < first + days;
+            Assert.Equal(shown, sign.DayPanlList[i].activeSelf);
+            if (shown)
+                Assert.Equal((i - first + 1).ToString(), sign.DayPanlList[i].transform.Find("NumTxt").GetComponent<Text>().text);
+        }
+    }
+
+    // J23: the calendar is right for every month of four years back (so a leap February), across year ends both ways.
+    [Fact]
+    public void SignCalendarIsRightForEveryMonthAcrossYears()
+    {
+        AppHost.NewScene();
+        LogIn("xiaohong", "654321");
+        SignController sign = SignScreen();
+        DateTime month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+        for (int i = 0; i < 49; i++, month = month.AddMonths(-1))
+        {
+            AssertMonth(sign, month);
+            Host.Click(sign.LeftBtn.gameObject);
+        }
+        for (int i = 0; i < 49; i++)
+        {
+            Host.Click(sign.RightBtn.gameObject);
+            month = month.AddMonths(1);
+            AssertMonth(sign, month);
+        }
+    }
+
+    // J23: signing in marks today from the server's history; a second history request while one runs is refused;
+    // without network the sign-in toasts and sends nothing.
+    [Fact]
+    public void SignInMarksTodayFromServerHistory()
+    {
+        AppHost.NewScene();
+        LogIn("xiaohong", "654321");
+        SignController sign = SignScreen();
+        Host.Click(sign.RightBtn.gameObject);
+        Host.Step();
+        Assert.Equal("正在请求数据,请勿重复点击!", AppHost.Toast());
+        Host.Click(sign.LeftBtn.gameObject);
+        Assert.True(Host.StepUntil(() => Host.Log.Contains("Success DailySignHistoryRequest"), 5));
+
+        Host.InternetReachability = NetworkReachability.NotReachable;
+        Host.Click(sign.SignBtn.gameObject);
+        Host.Step();
+        Assert.Equal("请检查网络连接", AppHost.Toast());
+        Assert.Empty(AppHost.Server.SignIns("xiaohong"));
+
+        Host.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        DateTime today = DateTime.Now;
+        GameObject mark = sign.DayPanlList[(int)today.AddDays(1 - today.Day).DayOfWeek + today.Day - 1].transform.Find("SignPanl").gameObject;
+        Assert.False(mark.activeSelf);
+        Host.Click(sign.SignBtn.gameObject);
+        Assert.True(Host.StepUntil(() => mark.activeSelf, 5));
+        Assert.Equal(today.ToString("yyyy-MM-dd"), Assert.Single(AppHost.Server.SignIns("xiaohong")));
+    }
+
+    // J25: a practice is reported to the server, which counts it, and its answer is handed back.
+    [Fact]
+    public void PracticeIsReportedToServer()
+    {
+        AppHost.NewScene();
+        LogIn("xiaoming", "123456");
+        new GameObject("Requests").AddComponent<MusicPracticeRequest>();
+        int before = AppHost.Server.PracticeCount("xiaoming");
+        JsonData answer = null;
+        UnitySingleton<MusicPracticeRequest>.Instance.Request(data => answer = data);
+        Assert.True(Host.StepUntil(() => answer != null, 5));
+        Assert.Equal("1", answer["state"].ToString());
+        Assert.Equal(before + 1, AppHost.Server.PracticeCount("xiaoming"));
+    }
+}
