@@ -26,11 +26,11 @@ public class ConnectController : MonoBehaviour {
     {
         if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE)
         {
-            ToastMessage.ShowMessage("已连接设备", null, 2000);
+            ToastMessage.ShowMessage("已连接设备", "Canvas", 2000);
         }
         else
         {
-            ToastMessage.ShowMessage("请确认USB连接状态", null, 2000);
+            ToastMessage.ShowMessage("请确认USB连接状态", "Canvas", 2000);
         }
     }
 

@@ -183,7 +183,7 @@ public class KbdReciver : MonoBehaviour {
 		}else{
 			ToastMessage.ShowMessage( "未找到可用钢琴", "Canvas", 2000 );
 
-			GlobalDataHandle.ConnectType = CommonInformation.ConnectType.BLUETOOTH;
+			GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
 			if( t_ConnectBtnImage != null )
 			{
 				t_ConnectBtnImage.sprite = Resources.Load<Sprite>( "Texture/CommonUI/BlueTooth/未连接" );
