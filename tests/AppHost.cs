@@ -27,6 +27,7 @@ public static class AppHost
     {
         Host.Reset();
         Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
         typeof(GlobalDataHandle).GetField("userPreferenceUtil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GameObject camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
@@ -41,6 +42,15 @@ public static class AppHost
         GameObject go = new GameObject(name);
         UnityEngine.Object.DontDestroyOnLoad(go);
         return go;
+    }
+
+    // Logs in through the app's own request, as the log-in screen does.
+    public static void LogIn(string user, string password)
+    {
+        new GameObject("Login").AddComponent<LoginRequest>();
+        bool done = false;
+        UnitySingleton<LoginRequest>.Instance.Request(user, password, data => done = true);
+        Xunit.Assert.True(Host.StepUntil(() => done, 5));
     }
 
     // A screen's root, inactive until the host has set it up.

@@ -10,14 +10,6 @@ using Xunit;
 public class HomeworkTests
 {
     // Logs in through the app's own request, as the log-in screen does, so that later requests carry a token.
-    internal static void LogIn(string user, string password)
-    {
-        new GameObject("Login").AddComponent<LoginRequest>();
-        bool done = false;
-        UnitySingleton<LoginRequest>.Instance.Request(user, password, data => done = true);
-        Assert.True(Host.StepUntil(() => done, 5));
-    }
-
     static HomeworkController HomeworkScreen()
     {
         GameObject screen = AppHost.Screen("Homework");
@@ -45,7 +37,7 @@ public class HomeworkTests
     public void HomeworkListShowsServerHomeworkAndRefreshAsksAgain()
     {
         AppHost.NewScene();
-        LogIn("xiaogang", "112233");
+        AppHost.LogIn("xiaogang", "112233");
         HomeworkController home = HomeworkScreen();
         Transform content = home.Content.transform;
         Assert.True(Host.StepUntil(() => content.childCount == 2, 5));
@@ -72,7 +64,7 @@ public class HomeworkTests
     public void HomeworkClickOnCurrentCourseOpensPractice()
     {
         AppHost.NewScene();
-        LogIn("xiaogang", "112233");
+        AppHost.LogIn("xiaogang", "112233");
         // The course as a download leaves it: the server's version 2 in the persistent data folder.
         string config = File.ReadAllText(Path.Combine(Host.ResourcesRoot, "ConfigFile/Config0101/Config.txt"));
         Directory.CreateDirectory(Path.Combine(Host.PersistentDataPath, "Config0101"));
@@ -137,7 +129,7 @@ public class HomeworkTests
     public void SignCalendarIsRightForEveryMonthAcrossYears()
     {
         AppHost.NewScene();
-        LogIn("xiaohong", "654321");
+        AppHost.LogIn("xiaohong", "654321");
         SignController sign = SignScreen();
         DateTime month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
         for (int i = 0; i < 49; i++, month = month.AddMonths(-1))
@@ -159,7 +151,7 @@ public class HomeworkTests
     public void SignInMarksTodayFromServerHistory()
     {
         AppHost.NewScene();
-        LogIn("xiaohong", "654321");
+        AppHost.LogIn("xiaohong", "654321");
         SignController sign = SignScreen();
         Host.Click(sign.RightBtn.gameObject);
         Host.Step();
@@ -187,7 +179,7 @@ public class HomeworkTests
     public void PracticeIsReportedToServer()
     {
         AppHost.NewScene();
-        LogIn("xiaoming", "123456");
+        AppHost.LogIn("xiaoming", "123456");
         new GameObject("Requests").AddComponent<MusicPracticeRequest>();
         int before = AppHost.Server.PracticeCount("xiaoming");
         JsonData answer = null;

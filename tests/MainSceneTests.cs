@@ -182,7 +182,7 @@ public class MainSceneTests
     public void SceneButtonsRememberMapPositionAndOpenTheirScene()
     {
         AppHost.NewScene();
-        HomeworkTests.LogIn("xiaoming", "123456");
+        AppHost.LogIn("xiaoming", "123456");
         GameObject map;
         GameObject button = CourseChoiceButton<SignBtnController>(out map);
         map.transform.localPosition = new Vector3(-300, 0, 0);

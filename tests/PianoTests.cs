@@ -7,12 +7,6 @@ public class PianoTests
 {
     static GameObject Common { get { return GameObject.Find("CommonInformation"); } }
 
-    static void NewScene()
-    {
-        AppHost.NewScene();
-        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
-    }
-
     static bool Asked(string method, params object[] args)
     {
         foreach ((string method, object[] args) call in AndroidHost.Calls)
@@ -61,7 +55,7 @@ public class PianoTests
     [Fact]
     public void ConnectButtonFollowsConnectionAndOpensSearch()
     {
-        NewScene();
+        AppHost.NewScene();
         GameObject screen = AppHost.Screen("Main");
         BTConnectPanel panel = BluetoothPanel(screen);
         GameObject button = ConnectButton(screen, panel);
@@ -97,7 +91,7 @@ public class PianoTests
     [Fact]
     public void SearchResultListsDevicesAndRowConnects()
     {
-        NewScene();
+        AppHost.NewScene();
         GameObject screen = AppHost.Screen("Main");
         BTConnectPanel panel = BluetoothPanel(screen);
         screen.SetActive(true);
@@ -131,7 +125,7 @@ public class PianoTests
     [Fact]
     public void RefreshClearsRowsAndNoDeviceShowsText()
     {
-        NewScene();
+        AppHost.NewScene();
         GameObject screen = AppHost.Screen("Main");
         BTConnectPanel panel = BluetoothPanel(screen);
         screen.SetActive(true);
@@ -166,7 +160,7 @@ public class PianoTests
     [Fact]
     public void DeviceCallbacksSetConnectionType()
     {
-        NewScene();
+        AppHost.NewScene();
         int changes = 0;
         CommonInformation.Instance.ConnectStateChange += () => changes++;
         var steps = new List<(string method, string msg, CommonInformation.ConnectType type, string toast)>
@@ -199,7 +193,7 @@ public class PianoTests
     [Fact]
     public void MidiAndUsbCloseBluetooth()
     {
-        NewScene();
+        AppHost.NewScene();
         GlobalDataHandle.ConnectType = CommonInformation.ConnectType.BLUETOOTH;
         Common.SendMessage("MidiConnnectListen", "true");
         Assert.True(Asked("CloseConnect"));
@@ -222,7 +216,7 @@ public class PianoTests
     [Fact]
     public void KeyboardReceiverConnectListenerSetsTypeAndIcon()
     {
-        NewScene();
+        AppHost.NewScene();
         GameObject screen = AppHost.Screen("Main");
         BTConnectPanel panel = BluetoothPanel(screen);
         GameObject button = ConnectButton(screen, panel);
@@ -254,7 +248,7 @@ public class PianoTests
     [Fact]
     public void ClassroomConnectIconFollowsConnection()
     {
-        NewScene();
+        AppHost.NewScene();
         GlobalDataHandle.ConnectType = CommonInformation.ConnectType.USB;
         GameObject screen = AppHost.Screen("ChoiceClass");
         GameObject button = AppHost.Child(screen, "Connect");
@@ -279,7 +273,7 @@ public class PianoTests
     [Fact]
     public void FocusLossAndDisconnectDropConnection()
     {
-        NewScene();
+        AppHost.NewScene();
         GameObject go = new GameObject("BackGame");
         go.AddComponent<BackGame>();
         go.AddComponent<BlueListen>();
@@ -305,7 +299,7 @@ public class PianoTests
     [Fact]
     public void BackKeySingleAndDoublePress()
     {
-        NewScene();
+        AppHost.NewScene();
         int doubles = 0;
         AndroidReturnEvent.Instance.DoubleClickEvent += () => doubles++;
         AndroidReturnEvent.SingleClickDelegate consume = () => true;

@@ -215,12 +215,8 @@ public class PracticeTests
     [Fact]
     public void HomeworkRecordsCountsAndCommitsTheRecording()
     {
-        using (var client = new HttpClient())
-        {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "username", "xiaogang" }, { "password", "112233" } });
-            string answer = client.PostAsync(AppHost.Server.Url + "/iknow/app/piano/login", form).Result.Content.ReadAsStringAsync().Result;
-            GlobalDataHandle.Token = LitJson.JsonMapper.ToObject(answer)["token"].ToString();
-        }
+        AppHost.NewScene();
+        AppHost.LogIn("xiaoming", "123456");
         var notice = new MusicNotice { type = PRATICE_TYPE.HOMEWORK, homeworkID = 1, name = "小小音阶", times = 3, book = 1, course = 1, index = 1 };
         PraticeControl practice = Practice(notice);
         Assert.False(practice.btnPlayback.gameObject.activeSelf);
@@ -243,8 +239,8 @@ public class PracticeTests
         Assert.False(practice.txtMp3Saving.gameObject.activeSelf);
         Assert.True(Host.Click(practice.btnCommit.gameObject));
         Assert.True(Host.StepUntil(() => !practice.homeworkEnd.activeSelf, 7));
-        Assert.Contains(AppHost.Server.Uploads, u => u.username == "xiaogang" && u.homeworkId == 1 && u.bytes == 4);
-        int progress = Math.Min(3, AppHost.Server.Uploads.Count(u => u.username == "xiaogang" && u.homeworkId == 1));
+        Assert.Contains(AppHost.Server.Uploads, u => u.username == "xiaoming" && u.homeworkId == 1 && u.bytes == 4);
+        int progress = Math.Min(3, AppHost.Server.Uploads.Count(u => u.username == "xiaoming" && u.homeworkId == 1));
         Assert.Equal(progress.ToString(), practice.txtFinishedTime1.text);
         Assert.Empty(Host.Exceptions);
         Host.Click(practice.btnBack.gameObject);

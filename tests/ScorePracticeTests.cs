@@ -97,8 +97,8 @@ public class ScorePracticeTests
     [Fact]
     public void HomeworkScorePracticeColoursNotesAndEndsWithItsPanel()
     {
-        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.BLUETOOTH;
         HomeworkPraticeControl control = BuildScreen(PRATICE_TYPE.HOMEWORK);
+        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.BLUETOOTH;
         Host.Step();
         Transform staff = GameObject.Find("staffCanvas").transform;
         Transform scroll = GameObject.Find("scrollContent").transform;
@@ -132,7 +132,6 @@ public class ScorePracticeTests
     [Fact]
     public void HomeworkWithoutPianoDoesNotStart()
     {
-        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
         HomeworkPraticeControl control = BuildScreen(PRATICE_TYPE.HOMEWORK);
         Host.Step();
         Host.Click(control.btnStart.gameObject);
@@ -151,7 +150,6 @@ public class ScorePracticeTests
     [Fact]
     public void ClassroomLessonStartsByItselfAndReportsItsEnd()
     {
-        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
         ClassroomServer server = new ClassroomServer("一班", 0, new List<ClassChild>());
         server.AnnouncePort = 9; // the class list is not this test's: announce to the discard port
         server.Start();
