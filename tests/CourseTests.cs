@@ -25,15 +25,6 @@ public class CourseTests
         };
     }
 
-    // Logs in as the app does, so that the requests carry a real token.
-    static void Login()
-    {
-        GlobalDataHandle.Token = string.Empty;
-        new GameObject("Login").AddComponent<LoginRequest>();
-        UnitySingleton<LoginRequest>.Instance.Request("xiaoming", "123456");
-        Assert.True(Host.StepUntil(() => GlobalDataHandle.Token.Length > 0, 7));
-    }
-
     // The course choice screen: the map's CourseController over three course buttons, the update panel, the requests.
     static CourseItemController[] CourseScreen(out CourseUpdateController update)
     {
@@ -154,7 +145,7 @@ public class CourseTests
     public void UserBarShowsTheChildFromTheServerAndTheBook()
     {
         AppHost.NewScene();
-        Login();
+        AppHost.LogIn("xiaoming", "123456");
         GlobalDataHandle.CurLoginUser = string.Empty;
         GlobalDataHandle.SelectedBook = 2;
         GameObject screen = AppHost.Screen("TopBtn");
@@ -196,7 +187,7 @@ public class CourseTests
     public void OutdatedCourseDownloadsUnzipsAndOpensCourseInfo()
     {
         AppHost.NewScene();
-        Login();
+        AppHost.LogIn("xiaoming", "123456");
         GlobalDataHandle.SelectedBook = 1;
         CourseUpdateController update;
         CourseItemController[] items = CourseScreen(out update);
@@ -221,7 +212,7 @@ public class CourseTests
     public void UpdatePanelCloseContinueCancelAndNetworkStates()
     {
         AppHost.NewScene();
-        Login();
+        AppHost.LogIn("xiaoming", "123456");
         GlobalDataHandle.SelectedBook = 1;
         CourseUpdateController update;
         CourseItemController[] items = CourseScreen(out update);
@@ -266,7 +257,7 @@ public class CourseTests
     public void CourseClickWithoutNetworkOrTwiceIsRefusedAndCurrentCourseOpens()
     {
         AppHost.NewScene();
-        Login();
+        AppHost.LogIn("xiaoming", "123456");
         GlobalDataHandle.SelectedBook = 1;
         CourseUpdateController update;
         CourseItemController[] items = CourseScreen(out update);
