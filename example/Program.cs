@@ -21,14 +21,11 @@ class Program
         // The app's log goes to Host.Log and is printed at the end, not echoed as it runs.
         TextWriter console = Console.Out;
         Console.SetOut(TextWriter.Null);
-        Host.Reset();
         Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
         GameObject camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         new GameObject("Canvas").AddComponent<Canvas>();
-        CommonInformation.Instance = Kept("CommonInformation").AddComponent<CommonInformation>();
-        AndroidReturnEvent.Instance = Kept("AndroidReturnEvent").AddComponent<AndroidReturnEvent>();
 
         GameObject screen = new GameObject("Welcome");
         screen.SetActive(false);
@@ -64,13 +61,6 @@ class Program
             Console.WriteLine("toast: " + Toast());
         Console.WriteLine("scene: " + (Host.Scene == "" ? "(still the log-in screen)" : Host.Scene));
         return Host.Scene == "" ? 1 : 0;
-    }
-
-    static GameObject Kept(string name)
-    {
-        GameObject go = new GameObject(name);
-        UnityEngine.Object.DontDestroyOnLoad(go);
-        return go;
     }
 
     static GameObject Child(string name, GameObject parent)

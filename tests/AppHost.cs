@@ -22,26 +22,33 @@ public static class AppHost
     }
 
     // A new scene: the engine reset, a new persistent data folder (and so new preferences), the main camera, the
-    // canvas toasts go to, and the kept objects the app's static constructors made once.
+    // canvas toasts go to, and the kept objects the app's static constructors made once (reading the instances runs
+    // those constructors before the reset ends their objects, so that they run no later).
     public static void NewScene()
     {
+        object[] made = { CommonInformation.Instance, AndroidReturnEvent.Instance, SocketConnect.instance, CommandController.instance, CMD_ClassRoomController.instance, InteractionController.instance };
         Host.Reset();
         Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
         GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
+        SocketConnect.needConnect = false;
         typeof(GlobalDataHandle).GetField("userPreferenceUtil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GameObject camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         new GameObject("Canvas").AddComponent<Canvas>();
-        CommonInformation.Instance = Kept("CommonInformation").AddComponent<CommonInformation>();
-        AndroidReturnEvent.Instance = Kept("AndroidReturnEvent").AddComponent<AndroidReturnEvent>();
+        CommonInformation.Instance = Kept<CommonInformation>();
+        AndroidReturnEvent.Instance = Kept<AndroidReturnEvent>();
+        SocketConnect.instance = Kept<SocketConnect>();
+        CommandController.instance = Kept<CommandController>();
+        CMD_ClassRoomController.instance = Kept<CMD_ClassRoomController>();
+        InteractionController.instance = Kept<InteractionController>();
     }
 
-    static GameObject Kept(string name)
+    static T Kept<T>() where T : Component
     {
-        GameObject go = new GameObject(name);
+        GameObject go = new GameObject(typeof(T).Name);
         UnityEngine.Object.DontDestroyOnLoad(go);
-        return go;
+        return go.AddComponent<T>();
     }
 
     // Logs in through the app's own request, as the log-in screen does.

@@ -18,16 +18,9 @@ public class ClassroomTests : IDisposable
     readonly int heartbeatLeaveTime = WholeDefine.HEARTBEAT_LEAVE_TIME;
     readonly int connectListenTime = WholeDefine.CONNECT_LISTEN_TIME;
 
-    // The socket classes' static constructors make their kept objects once (reading the instances runs them before
-    // the reset); the engine reset ends those objects, so each test makes them again as the constructors do.
     public ClassroomTests()
     {
-        object[] made = { SocketConnect.instance, CommandController.instance, CMD_ClassRoomController.instance, InteractionController.instance };
         AppHost.NewScene();
-        SocketConnect.instance = Kept<SocketConnect>();
-        CommandController.instance = Kept<CommandController>();
-        CMD_ClassRoomController.instance = Kept<CMD_ClassRoomController>();
-        InteractionController.instance = Kept<InteractionController>();
         // A port of the test's own for the announcements, away from any other classroom server on this machine.
         using (UdpClient free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             WholeDefine.BROADCAST_PORT = ((IPEndPoint)free.Client.LocalEndPoint).Port;
@@ -47,13 +40,6 @@ public class ClassroomTests : IDisposable
         WholeDefine.UPD_LEAVE_TIME = udpLeaveTime;
         WholeDefine.HEARTBEAT_LEAVE_TIME = heartbeatLeaveTime;
         WholeDefine.CONNECT_LISTEN_TIME = connectListenTime;
-    }
-
-    static T Kept<T>() where T : Component
-    {
-        GameObject go = new GameObject(typeof(T).Name);
-        UnityEngine.Object.DontDestroyOnLoad(go);
-        return go.AddComponent<T>();
     }
 
     ClassroomServer StartServer(string className, int port, List<ClassChild> children = null)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -61,8 +62,9 @@ public class CourseTests
         return items;
     }
 
-    // The course info screen with two piece panels (a new scene has lost the camera; the scene brings its own).
-    static CourseInfoController CourseInfoScreen()
+    // The course info screen with two piece panels and what addItems adds (a new scene has lost the camera; the
+    // scene brings its own).
+    internal static CourseInfoController CourseInfoScreen(Action<GameObject> addItems = null)
     {
         if (Camera.main == null)
         {
@@ -82,6 +84,8 @@ public class CourseTests
             AppHost.Child<Text>(panl, "txtScoreTitle");
             info.ScorePanlList.Add(panl);
         }
+        if (addItems != null)
+            addItems(screen);
         screen.SetActive(true);
         Host.Step();
         return info;

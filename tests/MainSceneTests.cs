@@ -34,21 +34,16 @@ public class MainSceneTests
         AppHost.NewScene();
         GlobalDataHandle.SelectedBook = 1;
         GlobalDataHandle.SelectedCourse = 1;
-        GameObject screen = AppHost.Screen("CourseInfo");
-        CourseInfoController info = screen.AddComponent<CourseInfoController>();
-        info.TitleText = AppHost.Child<Text>(screen, "Title").gameObject;
-        info.musicPracticeBtn = AppHost.Child<Button>(screen, "MusicPractice").gameObject;
-        info.closeBtn = AppHost.Child<Button>(screen, "Close").gameObject;
-        info.PracticeBtn = AppHost.Child<Button>(screen, "Practice").gameObject;
         GameObject[] items = new GameObject[3];
-        for (int i = 0; i < 3; i++)
+        CourseTests.CourseInfoScreen(screen =>
         {
-            items[i] = AppHost.Child<Button>(screen, "MusicQua" + i).gameObject;
-            AppHost.Child<Text>(items[i], "Text");
-            items[i].AddComponent<MusicQuaItemController>().itemIndex = i;
-        }
-        screen.SetActive(true);
-        Host.Step();
+            for (int i = 0; i < 3; i++)
+            {
+                items[i] = AppHost.Child<Button>(screen, "MusicQua" + i).gameObject;
+                AppHost.Child<Text>(items[i], "Text");
+                items[i].AddComponent<MusicQuaItemController>().itemIndex = i;
+            }
+        });
         Assert.Equal("音符迷宫", items[0].transform.Find("Text").GetComponent<Text>().text);
         Assert.Equal("认识五线谱", items[1].transform.Find("Text").GetComponent<Text>().text);
         Assert.False(items[2].activeSelf);

@@ -13,8 +13,8 @@ using Xunit;
 public class PracticeTests
 {
     // Book1Score0101's keys (keyValue) on each of its 16 beats: right hand, left hand (0: a rest).
-    static readonly int[] Right = { 40, 42, 44, 45, 47, 45, 44, 42, 40, 44, 47, 44, 42, 44, 42, 40 };
-    static readonly int[] Left = { 28, 32, 35, 32, 23, 27, 30, 27, 28, 32, 35, 32, 23, 27, 28, 0 };
+    internal static readonly int[] Right = { 40, 42, 44, 45, 47, 45, 44, 42, 40, 44, 47, 44, 42, 44, 42, 40 };
+    internal static readonly int[] Left = { 28, 32, 35, 32, 23, 27, 30, 27, 28, 32, 35, 32, 23, 27, 28, 0 };
 
     // NormalPratice for book 1, course 1, piece 1 as its scene holds it, the course downloaded from the server and
     // unzipped into the data folder as the activity leaves it, and the piano connected.

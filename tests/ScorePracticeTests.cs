@@ -8,10 +8,6 @@ using Xunit;
 
 public class ScorePracticeTests
 {
-    // The piano keys of Book1Score0101's beats (120 bpm, after a count-in of two measures), right and left hand.
-    static readonly int[] RightKeys = { 40, 42, 44, 45, 47, 45, 44, 42, 40, 44, 47, 44, 42, 44, 42, 40 };
-    static readonly int[] LeftKeys = { 28, 32, 35, 32, 23, 27, 30, 27, 28, 32, 35, 32, 23, 27, 28, 0 };
-
     // The HomeworkPratice scene: the objects the scripts find by name, the synthesizer, the key receiver, the
     // note prefabs (templates kept under an inactive object) and the inspector fields.
     static HomeworkPraticeControl BuildScreen(PRATICE_TYPE type)
@@ -75,13 +71,13 @@ public class ScorePracticeTests
         Assert.True(Host.StepUntil(() =>
         {
             int beat = (int)Math.Floor((audio.time * 1000 - 4000) / 500);
-            if (beat != last && last < RightKeys.Length)
+            if (beat != last && last < PracticeTests.Right.Length)
             {
                 string msg = "";
                 foreach (int key in held)
                     msg += "0," + key + ",";
-                held = beat < 0 || beat >= RightKeys.Length ? new int[0]
-                    : new int[] { beat == wrongBeat ? RightKeys[beat] + 1 : RightKeys[beat], LeftKeys[beat] };
+                held = beat < 0 || beat >= PracticeTests.Right.Length ? new int[0]
+                    : new int[] { beat == wrongBeat ? PracticeTests.Right[beat] + 1 : PracticeTests.Right[beat], PracticeTests.Left[beat] };
                 foreach (int key in held)
                     msg += "1," + key + ",";
                 if (msg.Length > 0)

@@ -42,7 +42,6 @@ namespace Mono.Data.Sqlite
         }
 
         public SqliteDataReader ExecuteReader() { return new SqliteDataReader(inner.ExecuteReader()); }
-        public int ExecuteNonQuery() { return inner.ExecuteNonQuery(); }
         public void Dispose() { inner.Dispose(); }
     }
 
