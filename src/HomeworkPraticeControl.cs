@@ -581,7 +581,10 @@ public class HomeworkPraticeControl : MonoBehaviour
         {
             posY = 0;
         }
-        SetScrollPosY(posY);
+        if (info.firstTrigger)  //音符开始时滚动
+        {
+            SetScrollPosY(posY);
+        }
 
         if (info.endOfScore)
         {   //曲谱结束，等待音频播放结束

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Net.Http;
 using System.Reflection;
 using Server;
 using UnityEngine;
@@ -32,9 +34,7 @@ public static class AppHost
         GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
         SocketConnect.needConnect = false;
         typeof(GlobalDataHandle).GetField("userPreferenceUtil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        GameObject camera = new GameObject("Main Camera");
-        camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
+        MainCamera();
         new GameObject("Canvas").AddComponent<Canvas>();
         CommonInformation.Instance = Kept<CommonInformation>();
         AndroidReturnEvent.Instance = Kept<AndroidReturnEvent>();
@@ -42,6 +42,16 @@ public static class AppHost
         CommandController.instance = Kept<CommandController>();
         CMD_ClassRoomController.instance = Kept<CMD_ClassRoomController>();
         InteractionController.instance = Kept<InteractionController>();
+    }
+
+    // The scene's camera, tagged MainCamera, unless the scene still has one (a scene load ends it).
+    public static void MainCamera()
+    {
+        if (Camera.main != null)
+            return;
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
     }
 
     static T Kept<T>() where T : Component
@@ -58,6 +68,16 @@ public static class AppHost
         bool done = false;
         UnitySingleton<LoginRequest>.Instance.Request(user, password, data => done = true);
         Xunit.Assert.True(Host.StepUntil(() => done, 5));
+    }
+
+    // The course's zip from the server, unzipped into the data folder as the activity leaves it.
+    public static void Unzip(int courseId)
+    {
+        using (var client = new HttpClient())
+        {
+            byte[] zip = client.GetByteArrayAsync(Server.Url + "/iknow/app/piano/music/" + courseId + ".zip").Result;
+            new ZipArchive(new MemoryStream(zip)).ExtractToDirectory(Host.PersistentDataPath);
+        }
     }
 
     // A screen's root, inactive until the host has set it up.

@@ -62,16 +62,10 @@ public class CourseTests
         return items;
     }
 
-    // The course info screen with two piece panels and what addItems adds (a new scene has lost the camera; the
-    // scene brings its own).
+    // The course info screen with two piece panels and what addItems adds.
     internal static CourseInfoController CourseInfoScreen(Action<GameObject> addItems = null)
     {
-        if (Camera.main == null)
-        {
-            GameObject camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-        }
+        AppHost.MainCamera();
         GameObject screen = AppHost.Screen("CourseInfo");
         CourseInfoController info = screen.AddComponent<CourseInfoController>();
         info.TitleText = AppHost.Child<Text>(screen, "Title").gameObject;
@@ -174,7 +168,7 @@ public class CourseTests
         CourseUpdateController update;
         CourseItemController[] items = CourseScreen(out update);
         Assert.Equal("第一课 八分音符", items[0].transform.Find("Text").GetComponent<Text>().text);
-        Assert.Equal("第二课 附点节奏", items[1].transform.Find("Text").GetComponent<Text>().text);
+        Assert.False(items[1].gameObject.activeSelf);
         Assert.False(items[2].gameObject.activeSelf);
 
         Host.PressKey(KeyCode.Escape);
@@ -185,33 +179,35 @@ public class CourseTests
         Assert.True(Host.Quitted);
     }
 
-    // J9: a course newer on the server shows "更新"; its download is unzipped by the activity into the data folder
+    // J9: a course not yet on the device shows "下载"; its download is unzipped by the activity into the data folder
     // and CourseInfoScene opens on it.
     [Fact]
-    public void OutdatedCourseDownloadsUnzipsAndOpensCourseInfo()
+    public void NewCourseDownloadsUnzipsAndOpensCourseInfo()
     {
         AppHost.NewScene();
         AppHost.LogIn("xiaoming", "123456");
-        GlobalDataHandle.SelectedBook = 1;
+        GlobalDataHandle.SelectedBook = 2;
         CourseUpdateController update;
         CourseItemController[] items = CourseScreen(out update);
         Host.Click(items[0].gameObject);
         Assert.True(Host.StepUntil(() => update.gameObject.activeSelf, 7));
         Assert.Equal("当前处于WIFI环境下", update.ContentText.text);
-        Assert.Equal("更新", update.BtnTxt.text);
+        Assert.Equal("下载", update.BtnTxt.text);
 
         Host.Click(update.UpdateBtn.gameObject);
         Assert.StartsWith("下载中(", update.LoadTxt.text);
         Assert.True(Host.StepUntil(() => Host.Scene == "CourseInfoScene", 10));
         string data = Application.persistentDataPath;
         Assert.Contains(AndroidHost.Calls, c => c.method == "UnzipFile" && (string)c.args[0] == data + "/temp.zip" && (string)c.args[1] == data + "/");
-        Assert.True(File.Exists(Path.Combine(data, "Config0101", "Book1Score0101.db")));
-        Assert.Equal("第一课 认识中央C", CourseInfoScreen().TitleText.GetComponent<Text>().text);
-        Assert.Equal(2, ConfigDataHandle.Instance.LoadCouseData(1, 1).version);
+        Assert.True(File.Exists(Path.Combine(data, "Config0201", "Book2Score0101.db")));
+        CourseInfoController info = CourseInfoScreen();
+        Assert.Equal("第一课 八分音符", info.TitleText.GetComponent<Text>().text);
+        Assert.Equal("快乐的八分音符", info.ScorePanlList[0].transform.Find("txtScoreTitle").GetComponent<Text>().text);
+        Assert.Equal(1, ConfigDataHandle.Instance.LoadCouseData(2, 1).version);
     }
 
-    // J9: close hides the panel; during a download it asks first, close again and continue go back, cancel stops
-    // the download; a course not yet downloaded says "下载"; without network the button only asks to reconnect.
+    // J9: a course newer on the server says "更新"; close hides the panel; during a download it asks first, close
+    // again and continue go back, cancel stops the download; without network the button only asks to reconnect.
     [Fact]
     public void UpdatePanelCloseContinueCancelAndNetworkStates()
     {
@@ -224,6 +220,7 @@ public class CourseTests
         Host.Click(items[0].gameObject);
         Assert.True(Host.StepUntil(() => update.gameObject.activeSelf, 7));
         Assert.Equal("当前处于数据流量环境下", update.ContentText.text);
+        Assert.Equal("更新", update.BtnTxt.text);
         Host.Click(update.CloseBtn.gameObject);
         Assert.False(update.gameObject.activeSelf);
 
@@ -262,23 +259,25 @@ public class CourseTests
     {
         AppHost.NewScene();
         AppHost.LogIn("xiaoming", "123456");
-        GlobalDataHandle.SelectedBook = 1;
+        AppHost.Unzip(201);
+        GlobalDataHandle.SelectedBook = 2;
+        GlobalDataHandle.SelectedCourse = 0;
         CourseUpdateController update;
         CourseItemController[] items = CourseScreen(out update);
         Host.InternetReachability = NetworkReachability.NotReachable;
-        Host.Click(items[1].gameObject);
+        Host.Click(items[0].gameObject);
         Host.Step();
         Assert.Equal("请检查网络连接", AppHost.Toast());
         Host.StepFor(0.5f);
         Assert.Equal(string.Empty, Host.Scene);
 
         Host.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        Host.Click(items[1].gameObject);
-        Host.Click(items[1].gameObject);
+        Host.Click(items[0].gameObject);
+        Host.Click(items[0].gameObject);
         Host.Step();
         Assert.Equal("正在请求数据,请勿重复点击!", AppHost.Toast());
         Assert.True(Host.StepUntil(() => Host.Scene == "CourseInfoScene", 7));
-        Assert.Equal(2, GlobalDataHandle.SelectedCourse);
+        Assert.Equal(1, GlobalDataHandle.SelectedCourse);
         Assert.False(update.gameObject.activeSelf);
     }
 

@@ -40,7 +40,7 @@ public class HomeworkTests
         AppHost.LogIn("xiaogang", "112233");
         HomeworkController home = HomeworkScreen();
         Transform content = home.Content.transform;
-        Assert.True(Host.StepUntil(() => content.childCount == 2, 5));
+        Assert.True(Host.StepUntil(() => content.childCount == 3, 5));
         Transform first = content.GetChild(0);
         Transform second = content.GetChild(1);
         Assert.Equal("小小音阶", Text(first, "NameText"));
@@ -53,7 +53,7 @@ public class HomeworkTests
 
         AppHost.Server.Uploads.Add(new Upload { username = "xiaogang", homeworkId = 2 });
         Assert.True(Host.Click(home.UpdataBtn.gameObject));
-        Assert.True(Host.StepUntil(() => second == null && content.childCount == 2, 5));
+        Assert.True(Host.StepUntil(() => second == null && content.childCount == 3, 5));
         second = content.GetChild(1);
         Assert.Equal("1/1", Text(second, "ProText"));
         Assert.True(second.Find("bgGou").gameObject.activeSelf);
@@ -65,22 +65,19 @@ public class HomeworkTests
     {
         AppHost.NewScene();
         AppHost.LogIn("xiaogang", "112233");
-        // The course as a download leaves it: the server's version 2 in the persistent data folder.
-        string config = File.ReadAllText(Path.Combine(Host.ResourcesRoot, "ConfigFile/Config0101/Config.txt"));
-        Directory.CreateDirectory(Path.Combine(Host.PersistentDataPath, "Config0101"));
-        File.WriteAllText(Path.Combine(Host.PersistentDataPath, "Config0101/Config.txt"), config.Replace("\"version\": 1", "\"version\": 2"));
+        AppHost.Unzip(201);
         HomeworkController home = HomeworkScreen();
         bool configured = false;
         UnitySingleton<LKConfigRequest>.Instance.Request(data => configured = true);
         Transform content = home.Content.transform;
-        Assert.True(Host.StepUntil(() => configured && content.childCount == 2, 5));
+        Assert.True(Host.StepUntil(() => configured && content.childCount == 3, 5));
 
-        Assert.True(Host.Click(content.GetChild(0).Find("Btn").gameObject));
+        Assert.True(Host.Click(content.GetChild(2).Find("Btn").gameObject));
         Assert.True(Host.StepUntil(() => Host.Scene == "LoadingScene", 5));
-        Assert.Equal(1, GlobalDataHandle.SelectedBook);
+        Assert.Equal(2, GlobalDataHandle.SelectedBook);
         Assert.Equal(1, GlobalDataHandle.SelectedCourse);
         Assert.Equal(0, GlobalDataHandle.SelectedMusicIndex);
-        Assert.Equal(1, GlobalDataHandle.SelectedMusicNotice.homeworkID);
+        Assert.Equal(3, GlobalDataHandle.SelectedMusicNotice.homeworkID);
         Assert.Equal("NormalPratice", MainSceneTests.Loaded());
     }
 

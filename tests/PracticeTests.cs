@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,17 +14,13 @@ public class PracticeTests
     internal static readonly int[] Right = { 40, 42, 44, 45, 47, 45, 44, 42, 40, 44, 47, 44, 42, 44, 42, 40 };
     internal static readonly int[] Left = { 28, 32, 35, 32, 23, 27, 30, 27, 28, 32, 35, 32, 23, 27, 28, 0 };
 
-    // NormalPratice for book 1, course 1, piece 1 as its scene holds it, the course downloaded from the server and
+    // NormalPratice for the book's course 1, piece 1 as its scene holds it, the course downloaded from the server and
     // unzipped into the data folder as the activity leaves it, and the piano connected.
-    static PraticeControl Practice(MusicNotice notice)
+    static PraticeControl Practice(MusicNotice notice, int book = 1)
     {
         AppHost.NewScene();
-        using (var client = new HttpClient())
-        {
-            byte[] zip = client.GetByteArrayAsync(AppHost.Server.Url + "/iknow/app/piano/music/101.zip").Result;
-            new ZipArchive(new MemoryStream(zip)).ExtractToDirectory(Host.PersistentDataPath);
-        }
-        GlobalDataHandle.SelectedBook = 1;
+        AppHost.Unzip(book * 100 + 1);
+        GlobalDataHandle.SelectedBook = book;
         GlobalDataHandle.SelectedCourse = 1;
         GlobalDataHandle.SelectedMusicIndex = 0;
         GlobalDataHandle.SelectedMusicNotice = notice;
@@ -189,20 +183,25 @@ public class PracticeTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J15: the demonstration plays the piece with the accompaniment and no keys, its notes marked by themselves,
-    // and comes back to practice by itself.
+    // J15: the demonstration plays the piece (book 2's, of two rows) with the accompaniment and no keys, every note
+    // marked by itself, and comes back to practice by itself.
     [Fact]
     public void DemonstrationPlaysWithoutInputAndEndsByItself()
     {
-        PraticeControl practice = Practice(null);
+        PraticeControl practice = Practice(null, 2);
         AudioSource audio = GameObject.Find("accompaniment").GetComponent<AudioSource>();
         Host.Click(practice.btnPlayback.gameObject);
         Assert.Equal("停止示范", Sprite(practice.btnPlayback));
         Assert.False(practice.panelPlay.activeSelf);
         Assert.True(audio.isPlaying);
-        Assert.True(Host.StepUntil(() => Marks(practice).Count(m => m == "correct") > 8, 8));
-        Assert.DoesNotContain("wrong", Marks(practice));
-        Assert.True(Host.StepUntil(() => practice.panelPlay.activeSelf, 8));
+        int marked = 0;
+        Assert.True(Host.StepUntil(() =>
+        {
+            Assert.DoesNotContain("wrong", Marks(practice));
+            marked = Math.Max(marked, Marks(practice).Count(m => m == "correct"));
+            return practice.panelPlay.activeSelf;
+        }, 25));
+        Assert.Equal(55, marked);
         Assert.Equal("示范", Sprite(practice.btnPlayback));
         Assert.True(practice.panelSound.activeSelf);
         Assert.False(audio.isPlaying);

@@ -10,11 +10,11 @@ public class ScorePracticeTests
 {
     // The HomeworkPratice scene: the objects the scripts find by name, the synthesizer, the key receiver, the
     // note prefabs (templates kept under an inactive object) and the inspector fields.
-    static HomeworkPraticeControl BuildScreen(PRATICE_TYPE type)
+    static HomeworkPraticeControl BuildScreen(PRATICE_TYPE type, int book = 1)
     {
         AppHost.NewScene();
-        GlobalDataHandle.SelectedBook = 1;
-        GlobalDataHandle.SelectedMusicNotice = new MusicNotice() { type = type, book = 1, course = 1, index = 1, times = 3 };
+        GlobalDataHandle.SelectedBook = book;
+        GlobalDataHandle.SelectedMusicNotice = new MusicNotice() { type = type, book = book, course = 1, index = 1, times = 3 };
         GameObject screen = AppHost.Screen("HomeworkPratice");
         AppHost.Child<SynthUtil>(screen, "SynthUtil");
         AppHost.Child<KbdReciver>(screen, "KbdReciver");
@@ -141,8 +141,9 @@ public class ScorePracticeTests
         Assert.Equal("节拍器-关闭", control.btnMetro.GetComponent<Image>().sprite.name);
     }
 
-    // J17: a classroom lesson (the bundled course, loaded from Resources) starts 8 s after the teacher's start without a
-    // piano, disables its buttons and at its end sends the interaction-complete request.
+    // J17: a classroom lesson (book 2's course, loaded from Resources) starts 8 s after the teacher's start without a
+    // piano, disables its buttons, shows each row of its score (two rows of four measures, 250 apart, here only 100
+    // below the first) while it is played and at its end sends the interaction-complete request.
     [Fact]
     public void ClassroomLessonStartsByItselfAndReportsItsEnd()
     {
@@ -151,14 +152,25 @@ public class ScorePracticeTests
         server.Start();
         try
         {
-            HomeworkPraticeControl control = BuildScreen(PRATICE_TYPE.INTERACTION);
+            HomeworkPraticeControl control = BuildScreen(PRATICE_TYPE.INTERACTION, 2);
             InteractionController.instance.musicPlayStartTime = DateTime.Now.AddSeconds(-7.5);
             SocketConnect.instance.Init("127.0.0.1", server.Port);
             Assert.True(Host.StepUntil(() => SocketConnect.needConnect, 5));
             Host.Step();
             Assert.False(control.btnStart.enabled);
             Assert.True(Host.StepUntil(() => AppHost.Toast() == "请先返回主界面连接钢琴", 2));
-            PlayPiano(() => server.InteractionCompletes.Count > 0, -1);
+            Assert.Equal(55, GameObject.Find("staffCanvas").transform.childCount);
+            AudioSource audio = GameObject.Find("accompaniment").GetComponent<AudioSource>();
+            Transform scroll = GameObject.Find("scrollContent").transform;
+            HashSet<float>[] shown = { new HashSet<float>(), new HashSet<float>() };
+            PlayPiano(() =>
+            {
+                if (audio.time > 4.5f && audio.time < 19.5f && Math.Abs(audio.time - 12) > 0.5f)
+                    shown[audio.time < 12 ? 0 : 1].Add(scroll.localPosition.y);
+                return server.InteractionCompletes.Count > 0;
+            }, -1);
+            Assert.Equal(new[] { 240f }, shown[0]);
+            Assert.Equal(new[] { 340f }, shown[1]);
             Assert.Equal("{\"classID\":0,\"uid\":\"\",\"type\":0,\"courseID\":0}", server.InteractionCompletes[0]);
             Assert.False(control.endInfoObj.activeSelf);
             Assert.False(control.btnStart.enabled);
