@@ -104,7 +104,7 @@ public class BTConnectPanel : MonoBehaviour {
 		if(msg == "true"){
 			return;
 		}
-		CreateBleConnection();
+		OnRefresh();
 	}
 	
 	/// <summary>

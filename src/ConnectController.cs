@@ -22,6 +22,11 @@ public class ConnectController : MonoBehaviour {
 	
 	}
 
+    void OnDestroy()
+    {
+        CommonInformation.Instance.ConnectStateChange -= BleConnectListener;
+    }
+
     void BtnClick()
     {
         if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE)

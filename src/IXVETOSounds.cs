@@ -41,6 +41,7 @@ public class IXVETOSounds : MonoBehaviour {
                 return;
             }
         }
+        AddSoundAndPlay( delayTime);//不存在的声音同样添加并播放
     }
 
     //停止声音

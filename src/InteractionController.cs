@@ -33,6 +33,7 @@ public class InteractionController : MonoBehaviour {
         if (kickUp)
         {
             kickUp = false;
+            curType = 0;
             SocketConnect.needConnect = false;
             SocketConnect.instance.CloseSocket();
             LoadManager.OpenSceneOnly("ChoiceClassScene");
@@ -159,6 +160,7 @@ public class InteractionController : MonoBehaviour {
         this.curClassID = 0;
         this.childUid = string.Empty;
         this.curCourseID = 0;
+        this.curType = 0;
         leaveClassBack = true ;
     }
     #endregion

@@ -68,16 +68,7 @@ public class mazeUIControl : MonoBehaviour {
 				if (_target == role.transform.position)
 				{
 					currentWayPoint = targetWayPoint;
-
-					if (targetWayPoint < questions[currentQuestion])
-					{
-						targetWayPoint ++;
-					}
-					else
-					{
-						waitForAnswer = true;
-						ShowQuestion();
-					}
+					NextWayPoint();
 				}
 			}
 			else
@@ -105,6 +96,26 @@ public class mazeUIControl : MonoBehaviour {
 
 
 	//-----------------------------
+	/* At a waypoint: walk on to the question's waypoint, ask there, and after the last question walk on to the
+	   last waypoint and stop */
+	void NextWayPoint()
+	{
+		bool asking = currentQuestion < questions.Length;
+		if (targetWayPoint < (asking ? questions[currentQuestion] : listWayPoints.Count - 1))
+		{
+			targetWayPoint ++;
+		}
+		else
+		{
+			waitForAnswer = true;
+			if (asking)
+			{
+				ShowQuestion();
+			}
+		}
+	}
+
+	//-----------------------------
 	/* Show question */
 	public void ShowQuestion()
 	{
@@ -126,7 +137,7 @@ public class mazeUIControl : MonoBehaviour {
 		btnAnswer1_B.gameObject.SetActive(false);
 		waitForAnswer = false;
 		currentQuestion++;
-		targetWayPoint++;
+		NextWayPoint();
 	}
 
 	public void selAnswer1B()

@@ -67,6 +67,7 @@ public class ClassroomTests : IDisposable
 
     static Transform ChoiceClassScreen()
     {
+        AppHost.MainCamera();
         GameObject screen = AppHost.Screen("ChoiceClass");
         ChoiceClassController choice = screen.AddComponent<ChoiceClassController>();
         choice.Content = AppHost.Child<RectTransform>(screen, "Content").gameObject;
@@ -159,7 +160,8 @@ public class ClassroomTests : IDisposable
     }
 
     // J36: the state lists the children not on line; choosing one enters the class and opens the wait screen;
-    // type 2 opens the lesson through the loading screen, type 0 the wait screen; close and kick go back.
+    // type 2 opens the lesson through the loading screen, type 0 the wait screen; close and kick go back, and the
+    // next lesson opens again.
     [Fact]
     public void ClassroomCommandsMoveBetweenScreens()
     {
@@ -207,13 +209,21 @@ public class ClassroomTests : IDisposable
         Assert.Equal(new[] { 1, 1, 1 }, new[] { notice.book, notice.course, notice.index });
         Assert.InRange(InteractionController.instance.musicPlayStartTime, teacherStart, DateTime.Now);
 
+        // After a close, and after a kick and joining again, the teacher's next lesson opens again.
         server.CloseClassroom();
         Assert.True(Host.StepUntil(() => loads.Count == 4, 3));
-        server.SendClassState(0, 0, 0, 0);
-        Assert.True(Host.StepUntil(() => loads.Count == 5, 3));
-        server.Kick();
+        server.SendClassState(2, 1, 1, 1);
         Assert.True(Host.StepUntil(() => loads.Count == 6, 3));
-        Assert.Equal(new[] { "WaitScene", "LoadingScene", "HomeworkPratice", "ChoiceClassScene", "WaitScene", "ChoiceClassScene" }, loads);
+        server.Kick();
+        Assert.True(Host.StepUntil(() => loads.Count == 7, 3));
+        Host.StepFor(1.5f); // the old class list's port closes at the next announcement
+        JoinClass();
+        server.SendClassState(2, 1, 1, 1);
+        Assert.True(Host.StepUntil(() => loads.Count == 10, 3));
+        server.SendClassState(0, 0, 0, 0);
+        Assert.True(Host.StepUntil(() => loads.Count == 11, 3));
+        Assert.Equal(new[] { "WaitScene", "LoadingScene", "HomeworkPratice", "ChoiceClassScene", "LoadingScene", "HomeworkPratice",
+            "ChoiceClassScene", "WaitScene", "LoadingScene", "HomeworkPratice", "WaitScene" }, loads);
     }
 
     // J37: the classroom lesson's end, as the score practice sends it, reaches the server as interaction-complete.

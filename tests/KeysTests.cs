@@ -2,6 +2,7 @@ using System.Collections;
 using CSharpSynth.Synthesis;
 using RenteVio;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -103,12 +104,16 @@ public class KeysTests
         Assert.Equal(0, CountClicks(synth, 0.6f));
     }
 
-    // J19: MidiController's metronome clicks through a SynthUtil that is set up.
+    // J19: MidiController's metronome clicks through a SynthUtil that is set up, has an AudioSource to be heard
+    // through and outlives a scene load.
     [Fact]
     public void MidiControllerMetronomeClicks()
     {
         AppHost.NewScene();
         MidiController midi = new MidiController();
+        SceneManager.LoadScene("Other");
+        Host.Step();
+        Assert.NotNull(GameObject.Find("SynthUtil").GetComponent<AudioSource>());
         SynthUtil.Instance.StartCoroutine(midi.metronome.PlayGuideBeat(200, 2));
         Assert.Empty(Host.Exceptions);
         Assert.Equal(2, CountClicks(SynthUtil.Instance.GetSynthesizer(), 0.9f));

@@ -44,7 +44,8 @@ public class OtherPartsTests
         Assert.Empty(Sounds());
     }
 
-    // Replaying a playing sound adds another source, or replaces the playing one when asked to.
+    // Replaying a playing sound adds another source, or replaces the playing one when asked to; another sound
+    // asked for meanwhile plays too.
     [Fact]
     public void ReplayingAPlayingSoundAddsOrReplacesIt()
     {
@@ -59,6 +60,9 @@ public class OtherPartsTests
         IXVETOSounds.PlaySounds("你真棒", false);
         Host.Step();
         Assert.Equal(2, Sounds().Length);
+        IXVETOSounds.PlaySounds("请再来一遍", true);
+        Assert.Equal("请再来一遍", Sounds().Last().clip.name);
+        Assert.True(Sounds().Last().isPlaying);
     }
 
     class Maze
@@ -94,7 +98,8 @@ public class OtherPartsTests
         }
     }
 
-    // J39: the role walks to the question; the right answer walks on to the next one.
+    // J39: the role walks to the question; the right answer walks on to the next one, and after the last one to the
+    // last waypoint, where it stops; a right answer on the last waypoint leaves it there.
     [Fact]
     public void MazeRoleWalksToQuestionAndRightAnswerWalksOn()
     {
@@ -108,6 +113,19 @@ public class OtherPartsTests
         Assert.False(maze.answerB.activeSelf);
         Assert.True(Host.StepUntil(() => maze.answerA.activeSelf, 2));
         Assert.Equal(new Vector3(40, 20, 0), maze.role.transform.position);
+        Host.Click(maze.answerA);
+        Host.StepFor(0.5f);
+        Assert.Equal(new Vector3(50, 20, 0), maze.role.transform.position);
+        Assert.False(maze.answerA.activeSelf);
+        Assert.Empty(Host.Exceptions);
+
+        AppHost.NewScene();
+        maze = new Maze();
+        maze.control.questions = new[] { 7 };
+        Assert.True(Host.StepUntil(() => maze.answerA.activeSelf, 2));
+        Host.Click(maze.answerA);
+        Host.StepFor(0.5f);
+        Assert.Equal(new Vector3(50, 20, 0), maze.role.transform.position);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 public class PianoTests
 {
+    const string TwoPianos = "{\"list\":[{\"mac\":\"AA:01\",\"name\":\"Piano A\"},{\"mac\":\"AA:02\",\"name\":\"Piano B\"}],\"size\":2}";
+
     static GameObject Common { get { return GameObject.Find("CommonInformation"); } }
 
     static bool Asked(string method, params object[] args)
@@ -101,8 +104,7 @@ public class PianoTests
         Assert.True(Asked("createbleConnection"));
         Assert.False(panel.btnRefresh.enabled);
 
-        Common.SendMessage("BleSearchResult",
-            "{\"list\":[{\"mac\":\"AA:01\",\"name\":\"Piano A\"},{\"mac\":\"AA:02\",\"name\":\"Piano B\"}],\"size\":2}");
+        Common.SendMessage("BleSearchResult", TwoPianos);
         Host.Step();
         Transform content = panel.scrollContent.transform;
         Assert.Equal(2, content.childCount);
@@ -119,6 +121,13 @@ public class PianoTests
         Assert.False(panel.gameObject.activeSelf);
         Assert.Equal("正在连接钢琴", AppHost.Toast());
         Assert.True(Asked("connected", "AA:02"));
+
+        // Opened again (as the connect button does), the new search starts from an empty list.
+        panel.gameObject.SetActive(true);
+        panel.GetBlueStatus("false");
+        Common.SendMessage("BleSearchResult", TwoPianos);
+        Host.Step();
+        Assert.Equal(2, content.childCount);
     }
 
     // J28: a refresh removes the old rows and scans again; an empty result or a failure shows the no-device text.
@@ -267,6 +276,17 @@ public class PianoTests
         Assert.Equal("请确认USB连接状态", AppHost.Toast());
         Common.SendMessage("MidiConnnectListen", "true");
         Assert.Equal("usb已连接@2x", Icon(button));
+
+        // Once the scene is left, a connection change reaches the next screen's connect button, and nothing throws.
+        SceneManager.LoadScene("MainScene");
+        Host.Step();
+        GameObject main = AppHost.Screen("Main");
+        GameObject connect = ConnectButton(main, BluetoothPanel(main));
+        main.SetActive(true);
+        Host.Step();
+        Common.SendMessage("MidiConnnectListen", "false");
+        Assert.Equal("未连接", Icon(connect));
+        Assert.Empty(Host.Exceptions);
     }
 
     // J31: leaving or pausing the app drops every connection but MIDI; the disconnect notice drops it and toasts.

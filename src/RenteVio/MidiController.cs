@@ -10,7 +10,7 @@ namespace RenteVio{
 	/// Midi 总控 all about Midi
 	/// </summary>
 	public class MidiController{
-		static SynthUtil _synUtil = new GameObject("SynthUtil").AddComponent<SynthUtil>();
+		static SynthUtil _synUtil = NewSynthUtil();
 		/// <summary>
 		/// The metronome.
 		/// </summary>
@@ -20,6 +20,14 @@ namespace RenteVio{
 		/// </summary>
 		public MidiController(){
 			metronome = new Metronome(_synUtil);
+		}
+
+		// The SynthUtil's object, as every scene's: an AudioSource, so that the audio thread calls its OnAudioFilterRead,
+		// and kept across scene loads, as the static field holds it.
+		static SynthUtil NewSynthUtil(){
+			GameObject go = new GameObject("SynthUtil", typeof(AudioSource));
+			GameObject.DontDestroyOnLoad(go);
+			return go.AddComponent<SynthUtil>();
 		}
 	}
 }
