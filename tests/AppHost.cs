@@ -23,7 +23,8 @@ public static class AppHost
         return server;
     }
 
-    // A new scene: the engine reset, a new persistent data folder (and so new preferences), the main camera, the
+    // A new scene: the engine reset, a new persistent data folder (and so new preferences), no piano, the app's
+    // first music notice (a classroom lesson's would make a course read from Resources), the main camera, the
     // canvas toasts go to, and the kept objects the app's static constructors made once (reading the instances runs
     // those constructors before the reset ends their objects, so that they run no later).
     public static void NewScene()
@@ -32,6 +33,7 @@ public static class AppHost
         Host.Reset();
         Host.PersistentDataPath = Directory.CreateTempSubdirectory().FullName;
         GlobalDataHandle.ConnectType = CommonInformation.ConnectType.NONE;
+        GlobalDataHandle.SelectedMusicNotice = null;
         SocketConnect.needConnect = false;
         typeof(GlobalDataHandle).GetField("userPreferenceUtil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         MainCamera();
