@@ -9,7 +9,8 @@ using Xunit;
 
 public class HomeworkTests
 {
-    // Logs in through the app's own request, as the log-in screen does, so that later requests carry a token.
+    // The homework screen as its scene builds it: the requests it uses, the list content, its buttons and the
+    // course update panel; activated.
     static HomeworkController HomeworkScreen()
     {
         GameObject screen = AppHost.Screen("Homework");

@@ -197,8 +197,9 @@ public class PracticeTests
         int marked = 0;
         Assert.True(Host.StepUntil(() =>
         {
-            Assert.DoesNotContain("wrong", Marks(practice));
-            marked = Math.Max(marked, Marks(practice).Count(m => m == "correct"));
+            List<string> marks = Marks(practice);
+            Assert.DoesNotContain("wrong", marks);
+            marked = Math.Max(marked, marks.Count(m => m == "correct"));
             return practice.panelPlay.activeSelf;
         }, 25));
         Assert.Equal(55, marked);
