@@ -31,6 +31,11 @@ public class ChoiceClassController : MonoBehaviour
         SocketConnect.instance.ConnectResuleEvent += ConnectResult;
     }
 
+    void OnDestroy()
+    {
+        SocketConnect.instance.ConnectResuleEvent -= ConnectResult;
+    }
+
     // Update is called once per frame
     void Update()
     {
@@ -92,7 +97,8 @@ public class ChoiceClassController : MonoBehaviour
         {
             GameObject.Destroy(classObjList[i]);
         }
-        float contentWidth = 50 + 700 * (count);
+        classObjList.Clear();
+        float contentWidth = 50 + 850 * (count);
 
         RectTransform rect = Content.GetComponent<RectTransform>();
         Content.GetComponent<RectTransform>().sizeDelta = new Vector2(contentWidth, rect.rect.height);

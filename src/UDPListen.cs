@@ -27,39 +27,42 @@ public class UDPListen : AutoBindSingleton<UDPListen> {
     void OnDestroy()
     {
         Debug.Log("UDPListen OnDestroy");
-        this.stopTag = true;
+        this.stop();
     }
 
     void Update()
     {
 
-        DateTime  currentTime = System.DateTime.Now;
-        TimeSpan span = currentTime - this.refreshTime;
-        if (span.TotalMilliseconds > 1000)
+        lock (classMap)
         {
-            int max = classMap.Keys.Count;
-            string[] keys = new string[max];
-            classMap.Keys.CopyTo(keys,0);
-            for (int i = 0; i < max; i++)
+            DateTime  currentTime = System.DateTime.Now;
+            TimeSpan span = currentTime - this.refreshTime;
+            if (span.TotalMilliseconds > 1000)
             {
-                DateTime temp = System.Convert.ToDateTime(classMap[keys[i]]["refreshTime"].ToString());
-                TimeSpan span1 = currentTime - temp;
-                if(span1.TotalMilliseconds > WholeDefine.UPD_LEAVE_TIME)
+                int max = classMap.Keys.Count;
+                string[] keys = new string[max];
+                classMap.Keys.CopyTo(keys,0);
+                for (int i = 0; i < max; i++)
                 {
-                    classMap.Remove(keys[i]);
-                    needRefresh = true;
-                    Debug.Log("server remove");
+                    DateTime temp = System.Convert.ToDateTime(classMap[keys[i]]["refreshTime"].ToString());
+                    TimeSpan span1 = currentTime - temp;
+                    if(span1.TotalMilliseconds > WholeDefine.UPD_LEAVE_TIME)
+                    {
+                        classMap.Remove(keys[i]);
+                        needRefresh = true;
+                        Debug.Log("server remove");
+                    }
                 }
             }
-        }
 
-        if (this.needRefresh)
-        {
-            needRefresh = false;
-            Debug.Log("refresh");
-            if (ClassListRefreshEvent != null)
+            if (this.needRefresh)
             {
-                ClassListRefreshEvent(classMap);
+                needRefresh = false;
+                Debug.Log("refresh");
+                if (ClassListRefreshEvent != null)
+                {
+                    ClassListRefreshEvent(classMap);
+                }
             }
         }
     }
@@ -67,6 +70,11 @@ public class UDPListen : AutoBindSingleton<UDPListen> {
     public void stop()
     {
         stopTag = true;
+        // Closing the port makes a Receive that is waiting for a packet throw and return.
+        if (server != null)
+        {
+            server.Close();
+        }
     }
 
     public void StartListen()
@@ -104,25 +112,28 @@ public class UDPListen : AutoBindSingleton<UDPListen> {
 
     private void AnalysisData(JsonData json)
     {
-        json["refreshTime"] = DateTime.Now.ToString();
-
-        string ip = json["ip"].ToString();
-        if (classMap.ContainsKey(ip))
+        lock (classMap)
         {
-            string className = json["className"].ToString();
-            if (!className.Equals(classMap[ip]["className"].ToString()))
+            json["refreshTime"] = DateTime.Now.ToString();
+
+            string ip = json["ip"].ToString();
+            if (classMap.ContainsKey(ip))
+            {
+                string className = json["className"].ToString();
+                if (!className.Equals(classMap[ip]["className"].ToString()))
+                {
+                    needRefresh = true;
+                    classMap[ip] = json;
+                }
+                else {
+                    classMap[ip]["refreshTime"] = DateTime.Now.ToString();
+                }
+            }
+            else
             {
                 needRefresh = true;
-                classMap[ip] = json;
+                classMap.Add(ip,json);
             }
-            else {
-                classMap[ip]["refreshTime"] = DateTime.Now.ToString();
-            }
-        }
-        else
-        {
-            needRefresh = true;
-            classMap.Add(ip,json);
         }
     }
 

@@ -27,15 +27,13 @@ public class ClassroomTests : IDisposable
     }
 
     // The reset ends the app's sockets. Their heartbeat and receive threads notice within 100 ms and then close
-    // SocketConnect.instance's socket, whichever it is by then: let them end. UDPListen's thread closes its port at
-    // the next datagram it gets.
+    // SocketConnect.instance's socket, whichever it is by then: let them end.
     public void Dispose()
     {
         Host.Reset();
         Thread.Sleep(300);
         foreach (ClassroomServer server in servers)
             server.Stop();
-        Announce("", 0, "");
         WholeDefine.BROADCAST_PORT = broadcastPort;
         WholeDefine.UPD_LEAVE_TIME = udpLeaveTime;
         WholeDefine.HEARTBEAT_LEAVE_TIME = heartbeatLeaveTime;
@@ -103,7 +101,8 @@ public class ClassroomTests : IDisposable
         Assert.True(Host.StepUntil(() => Host.Scene == "ChoiceClassScene", 1));
     }
 
-    // J34: one button per class heard, with its name; a class silent for the leave time (30 s, shortened) goes.
+    // J34: one button per class heard, with its name, on a content as wide as the buttons laid 850 apart; a class
+    // silent for the leave time (30 s, shortened) goes; leaving the screen frees the port for the next class choice.
     [Fact]
     public void ClassChoiceShowsEachClassHeardAndDropsSilentOne()
     {
@@ -116,14 +115,23 @@ public class ClassroomTests : IDisposable
         Announce("127.0.0.1|127.0.0.1", server.Port, "二班");
         Assert.True(Host.StepUntil(() => classes.childCount == 2, 3));
         Assert.Equal("二班", Label(classes.GetChild(1)));
+        Assert.Equal(classes.GetChild(1).localPosition.x + 850, classes.GetComponent<RectTransform>().sizeDelta.x);
 
         Assert.True(Host.StepUntil(() => classes.childCount == 1, 8));
         Assert.Equal("一班", Label(classes.GetChild(0)));
+
+        server.Stop();
+        SceneManager.LoadScene("ChoiceClassScene");
+        Host.Step();
+        classes = ChoiceClassScreen();
+        Announce("127.0.0.1", server.Port, "三班");
+        Assert.True(Host.StepUntil(() => classes.childCount == 1 && Label(classes.GetChild(0)) == "三班", 3));
     }
 
     // J35: a class button tries each announced address and toasts when none answers, opens the wait screen when
     // one does; hello gives the key; answered heartbeats keep the connection, their loss closes it; it reconnects
-    // until five tries fail, then goes back to the class choice. (Heartbeat and reconnect times shortened.)
+    // until five tries fail, then goes back to the class choice, the wait screen opened once. (Heartbeat and
+    // reconnect times shortened.)
     [Fact]
     public void ClassButtonConnectsAndReconnectsUntilFiveFail()
     {
@@ -142,6 +150,8 @@ public class ClassroomTests : IDisposable
         Assert.Equal(2, LogCount("CreateSocket fail"));
 
         // The first address fails; the server starts before the app tries the second.
+        int waitLoads = 0;
+        SceneManager.sceneLoaded += (scene, mode) => waitLoads += scene.name == "WaitScene" ? 1 : 0;
         Host.Click(button);
         Assert.True(SpinWait.SpinUntil(() => LogCount("CreateSocket fail") == 3, 6000));
         ClassroomServer server = StartServer("一班", port);
@@ -157,6 +167,7 @@ public class ClassroomTests : IDisposable
         server.Stop();
         Assert.True(Host.StepUntil(() => Host.Scene == "ChoiceClassScene", 15));
         Assert.Equal(3 + 5, LogCount("CreateSocket fail"));
+        Assert.Equal(1, waitLoads);
     }
 
     // J36: the state lists the children not on line; choosing one enters the class and opens the wait screen;
@@ -216,7 +227,6 @@ public class ClassroomTests : IDisposable
         Assert.True(Host.StepUntil(() => loads.Count == 6, 3));
         server.Kick();
         Assert.True(Host.StepUntil(() => loads.Count == 7, 3));
-        Host.StepFor(1.5f); // the old class list's port closes at the next announcement
         JoinClass();
         server.SendClassState(2, 1, 1, 1);
         Assert.True(Host.StepUntil(() => loads.Count == 10, 3));
