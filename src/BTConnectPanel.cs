@@ -123,7 +123,7 @@ public class BTConnectPanel : MonoBehaviour {
 				//调用java方法
 				jo.Call("createbleConnection");
 			}catch(Exception e){
-				
+				SearchFail(e.Message);
 			}
 		}
 		#region ios

@@ -59,7 +59,7 @@ public class ReceiveThread
             int read = socket.Receive(buffer, offset, buffer.Length - offset, SocketFlags.None);
             if (read <= 0)
             {
-                break;
+                throw new SocketException((int)SocketError.ConnectionReset);
             }
             offset += read;
         }
@@ -117,9 +117,9 @@ public class ReceiveThread
         {
             CommandController.instance.ReceiveMessage(cmdMessage);
         }
-        catch (Exception)
+        catch (Exception e)
         {
-            Debug.Log("ReceiveMessage error");
+            Debug.Log("ReceiveMessage error " + e.Message);
         }
     }
 

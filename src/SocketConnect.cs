@@ -35,7 +35,7 @@ public class SocketConnect : MonoBehaviour {
 
     public event ConnectResultDelegate ConnectResuleEvent;
 
-    bool needCallBackResult = false;
+    volatile bool needCallBackResult = false;
 
     bool success = false;
 
@@ -131,20 +131,22 @@ public class SocketConnect : MonoBehaviour {
                 this.socket.Close();
                 this.socket = null;
                 Debug.Log("CreateSocket fail ");
-                needCallBackResult = true;
                 success = false;
+                needCallBackResult = true;
             }
             else
             {
                 Debug.Log("CreateSocket success ");
                 ConnectSuccess();
-                needCallBackResult = true;
                 success = true;
+                needCallBackResult = true;
             }
         }
         catch (Exception e)
         {
             Debug.Log(e.Message);
+            success = false;
+            needCallBackResult = true;
         }
         waitResult = false;
     }
@@ -243,7 +245,7 @@ public class SocketConnect : MonoBehaviour {
         {
             return;
         }
-        if (this.socket != null && this.socket.Connected)
+        if (this.socket != null)
         {
             this.socket.Close();
         }
