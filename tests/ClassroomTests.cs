@@ -149,9 +149,9 @@ public class ClassroomTests : IDisposable
         Assert.True(Host.StepUntil(() => AppHost.Toast() == "连接失败", 12));
         Assert.Equal(2, LogCount("CreateSocket fail"));
 
-        // The first address fails; the server starts before the app tries the second.
         int waitLoads = 0;
         SceneManager.sceneLoaded += (scene, mode) => waitLoads += scene.name == "WaitScene" ? 1 : 0;
+        // The first address fails; the server starts before the app tries the second.
         Host.Click(button);
         Assert.True(SpinWait.SpinUntil(() => LogCount("CreateSocket fail") == 3, 6000));
         ClassroomServer server = StartServer("一班", port);
