@@ -5,6 +5,7 @@ public class Quarter : MonoBehaviour {
 
 	private Transform Note;
 	private Transform Bar;
+	private Material mat;
 
     public Quarter()
     {
@@ -27,7 +28,8 @@ public class Quarter : MonoBehaviour {
 
 	void ClickBtn()
 	{
-		Material mat = new Material (Note.GetComponent<Image> ().material.shader);
+		if (mat == null)
+			mat = new Material (Note.GetComponent<Image> ().material.shader);
 		mat.SetColor ("_Color", Color.red);
 		Note.GetComponent<Image> ().material = mat;
 		Bar.GetComponent<Image> ().material = mat;

@@ -96,7 +96,7 @@ public class SignController : MonoBehaviour {
 
     void SignHistoryCallBack(JsonData data)
     {
-        JsonData list = data["list"];
+        JsonData list = data != null && data.ContainsKey("list") ? data["list"] : null;
 
         if (list != null)
         {
@@ -107,6 +107,11 @@ public class SignController : MonoBehaviour {
                 string date = item["date"].ToString();
 
                 string[] arr = date.Split(new char[]{'-'});
+
+                if (int.Parse(arr[0]) != curYear || int.Parse(arr[1]) != curMon)
+                {
+                    continue;   //切换月份前发出的请求
+                }
 
                 int index = int.Parse(arr[2]);
 

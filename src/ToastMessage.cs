@@ -1,7 +1,8 @@
 /*
  * Shows one short message as a banner that slides in, stays, and slides out. On first use,
  * ShowMessage creates the banner from the UIPrefab/ToastMessage resource under the named canvas.
- * Show then sets the text and duration and starts the slide. Each frame, Update steps through the
+ * Show then sets the text and duration and starts the slide, unless a banner is already showing,
+ * which keeps its place. Each frame, Update steps through the
  * toastIn, toastShow and toastOut flags in that order and hides the panel at the end.
  */
 using UnityEngine;
@@ -82,6 +83,7 @@ public class ToastMessage : MonoBehaviour {
 			// again.
 			if(canvasObj == null){
 				Debug.Log("未找到ToastMessage 需要显示的Canvas！！！ ");
+				GameObject.Destroy(obj);
 				return;
 			}
 			obj.transform.SetParent (canvasObj.transform);
@@ -99,6 +101,7 @@ public class ToastMessage : MonoBehaviour {
 			toastShow = false;
 			showTimeStart = 0;
 			imgBackground.rectTransform.localPosition = new Vector3(0,-deltaY,0);
+			onShow = true;
 		}
 		
 		showTime = millisecond;

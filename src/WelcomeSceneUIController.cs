@@ -113,6 +113,7 @@ public class WelcomeSceneUIController : UIManager
             }
             else
             {
+                LoginBtn.GetComponent<Button>().enabled = true;
                 ToastMessage.ShowMessage(jd.ToString(), "Canvas", 2000);
             }
         }
@@ -142,7 +143,7 @@ public class WelcomeSceneUIController : UIManager
                     this.CloseBtn.SetActive(false);
                 }
                 this.ShowVesionText.text = showVesion;
-                this.DescribeText.text = GlobalDataHandle.CurShowVersion;
+                this.DescribeText.text = describe;
                 UpdateBtn.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     UpdateBtnClick(UpdateBtn);

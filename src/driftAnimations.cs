@@ -46,20 +46,20 @@ public class DriftAnimations : MonoBehaviour
 	{
 		Vector3 tmp = this.transform.localPosition;
 		if (tmp.x > targetPoint.x) {
-			tmp.x -= speed;
+			tmp.x -= Mathf.Min (speed, tmp.x - targetPoint.x);
 		} else if (tmp.x < targetPoint.x) {
-			tmp.x += speed;
+			tmp.x += Mathf.Min (speed, targetPoint.x - tmp.x);
 		}
 		if (tmp.y > targetPoint.y) {
-			tmp.y -= speed;
+			tmp.y -= Mathf.Min (speed, tmp.y - targetPoint.y);
 		} else if (tmp.y < targetPoint.y) {
-			tmp.y += speed;
+			tmp.y += Mathf.Min (speed, targetPoint.y - tmp.y);
 		}
 
+		this.transform.localPosition = tmp;
 		if (tmp.x == targetPoint.x && tmp.y == targetPoint.y) {
 			moveIng = false;
 		} else {
-			this.transform.localPosition = tmp;
 			Invoke ("updatePosition",0.1f);
 		}
 	}

@@ -186,6 +186,24 @@ public class OtherPartsTests
         Assert.True(back);
     }
 
+    // J40: at a fractional speed the drift still lands on its target (a whole offset from its start) and goes on.
+    [Fact]
+    public void DriftAtFractionalSpeedReachesItsTarget()
+    {
+        AppHost.NewScene();
+        GameObject go = new GameObject("Cloud");
+        go.transform.localPosition = new Vector3(100, 100, 0);
+        DriftAnimations drift = go.AddComponent<DriftAnimations>();
+        drift.RangeX = 3;
+        drift.RangeY = 3;
+        drift.speed = 0.3f;
+        Assert.True(Host.StepUntil(() =>
+        {
+            Vector3 p = go.transform.localPosition;
+            return p != new Vector3(100, 100, 0) && p.x == Mathf.RoundToInt(p.x) && p.y == Mathf.RoundToInt(p.y);
+        }, 4));
+    }
+
     class Screens : UIManager
     {
         public void Load(GameObject button, string scene) { LoadToSpecificScene(button, scene); }
