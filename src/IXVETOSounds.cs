@@ -60,7 +60,7 @@ public class IXVETOSounds : MonoBehaviour {
         source = SoundManager.AddComponent<AudioSource>();//添加组件
         clip = Resources.Load<AudioClip>(path);//加载音频文件
         source.clip = clip;//播放的音频文件
-        source.Play();//播放
+        source.PlayDelayed(delayTime);//延时播放
         Destroy(source, clip.length + delayTime);//当播放结束后销毁
     }
 }

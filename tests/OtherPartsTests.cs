@@ -42,6 +42,12 @@ public class OtherPartsTests
         IXVETOSounds.StopSpecifiedSound("你真棒");
         Host.Step();
         Assert.Empty(Sounds());
+
+        // A delay holds the sound at its start until the delay is over.
+        IXVETOSounds.PlaySounds("你真棒", false, 0.3f);
+        Host.StepFor(0.2f);
+        Assert.Equal(0, Sounds().Single().time);
+        Assert.True(Host.StepUntil(() => Sounds().Single().time > 0, 0.3f));
     }
 
     // Replaying a playing sound adds another source, or replaces the playing one when asked to; another sound

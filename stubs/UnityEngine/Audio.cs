@@ -106,7 +106,7 @@ namespace UnityEngine
             get
             {
                 Refresh();
-                return playing ? position + (float)(Now - since) : position;
+                return playing ? Math.Max(0f, position + (float)(Now - since)) : position;
             }
             set
             {
@@ -135,6 +135,13 @@ namespace UnityEngine
             playing = true;
             paused = false;
             since = Now;
+        }
+
+        // Plays after the given seconds: playing from now on, its time held at the start until then.
+        public void PlayDelayed(float delay)
+        {
+            Play();
+            since = Now + delay;
         }
 
         public void Pause()
