@@ -108,6 +108,10 @@ public class SynthUtil : MonoBehaviour {
 		}
 		
 		//-Synthesize enough MIDI data to fill the Audio source's buffer
+		if(sampleBuffer.Length != data.Length)
+		{
+			sampleBuffer = new float[data.Length];
+		}
 		_midiStreamSynthesizer.GetNext(sampleBuffer);
 		
 		//-Output the buffer in realtime on a different thread

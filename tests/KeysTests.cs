@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Reflection;
 using CSharpSynth.Synthesis;
 using RenteVio;
 using UnityEngine;
@@ -145,5 +146,14 @@ public class KeysTests
         synthUtil.NoteOn(40);
         synthUtil.NoteOffAll();
         Assert.False(Sounds(synth));
+
+        // Each audio callback renders just the block it fills: a note let go still fades in the second block.
+        synthUtil.NoteOn(40);
+        synthUtil.NoteOff(40);
+        float[] block = new float[2048];
+        MethodInfo filter = typeof(SynthUtil).GetMethod("OnAudioFilterRead", BindingFlags.NonPublic | BindingFlags.Instance);
+        filter.Invoke(synthUtil, new object[] { block, 2 });
+        filter.Invoke(synthUtil, new object[] { block = new float[2048], 2 });
+        Assert.Contains(block, s => s != 0);
     }
 }
