@@ -128,6 +128,7 @@ public class HomeworkPraticeControl : MonoBehaviour
             WWW playingScore = new WWW("file://" + path);
             while (!playingScore.isDone) { }
             scoreText = playingScore.text;
+            playingScore.Dispose();
         }
         currentScore = new Score(scoreText);
 
@@ -189,6 +190,7 @@ public class HomeworkPraticeControl : MonoBehaviour
             WWW audioFile = new WWW(audioPath);
             while (!audioFile.isDone) { }
             audioSource.clip = audioFile.GetAudioClip();
+            audioFile.Dispose();
         }
 
         InitButtons();
@@ -287,6 +289,12 @@ public class HomeworkPraticeControl : MonoBehaviour
             Sprite tocuped = Resources.Load<Sprite>("Texture/ScorePratice/V2/暂停-关闭");
             btnStart.GetComponent<Image>().sprite = tocuped;
             btnStart.enabled = false;
+            if (GlobalDataHandle.SelectedMusicNotice.type != PRATICE_TYPE.INTERACTION)
+            {   //演奏中可停止
+                tocuped = Resources.Load<Sprite>("Texture/ScorePratice/V2/停止-滑动");
+                btnStop.GetComponent<Image>().sprite = tocuped;
+                btnStop.enabled = true;
+            }
             StartCoroutine("WaitForStart");
         }
         else if (isPause)
@@ -311,10 +319,7 @@ public class HomeworkPraticeControl : MonoBehaviour
     {
         StopCoroutine("WaitForAudioComplete");  //防止死锁
         StopCoroutine("WaitForStart");  //防止死锁
-        if (courseData.musicPractice.accompaniment)
-        {   //停止伴奏
-            audioSource.Stop();
-        }
+        audioSource.Stop(); //停止伴奏
         foreach (Image img in start1Arr)
         {
             if (img != null)
@@ -490,6 +495,12 @@ public class HomeworkPraticeControl : MonoBehaviour
         {
             gain = 0;
         }
+        if (GlobalDataHandle.SelectedMusicNotice.type != PRATICE_TYPE.INTERACTION)
+        {   //数拍结束后可暂停
+            Sprite tocuped = Resources.Load<Sprite>("Texture/ScorePratice/V2/暂停-滑动");
+            btnStart.GetComponent<Image>().sprite = tocuped;
+            btnStart.enabled = true;
+        }
         BtnStateInteraction();
     }
 
@@ -596,6 +607,7 @@ public class HomeworkPraticeControl : MonoBehaviour
             else
             {   //音频已播放结束
                 EndOfPlayProc();
+                isPlaying = false;
             }
         }
         if (psItem.noteID == pc.dacapoID)
@@ -729,6 +741,10 @@ public class HomeworkPraticeControl : MonoBehaviour
         if (_midiStreamSynthesizer == null)
         {
             return;
+        }
+        if (sampleBuffer.Length != data.Length)
+        {   //合成长度与输出块一致
+            sampleBuffer = new float[data.Length];
         }
         _midiStreamSynthesizer.GetNext(sampleBuffer);
         for (int i = 0; i < data.Length; i++)

@@ -89,7 +89,8 @@ public class ScorePracticeTests
     }
 
     // J17: a homework piece: the score drawn by DrawScrore, counted in, played with tone checking, the notes coloured
-    // by their verdict, the score scrolled to its top, and at the end the end panel with the right and wrong counts.
+    // by their verdict, the score scrolled to its top, paused and resumed, and at the end the end panel with the right
+    // and wrong counts.
     [Fact]
     public void HomeworkScorePracticeColoursNotesAndEndsWithItsPanel()
     {
@@ -105,9 +106,15 @@ public class ScorePracticeTests
 
         Assert.True(Host.Click(control.btnStart.gameObject));
         Assert.Equal("暂停-关闭", control.btnStart.GetComponent<Image>().sprite.name);
+        Assert.Equal("停止-滑动", control.btnStop.GetComponent<Image>().sprite.name);
         Host.Step();
         Assert.Equal(240, scroll.localPosition.y);
         Assert.True(control.start1Arr[0].gameObject.activeSelf);
+        AudioSource audio = GameObject.Find("accompaniment").GetComponent<AudioSource>();
+        Assert.True(Host.StepUntil(() => Host.Click(control.btnStart.gameObject), 5));
+        Assert.False(audio.isPlaying);
+        Assert.True(Host.Click(control.btnStart.gameObject));
+        Assert.True(audio.isPlaying);
         PlayPiano(() => control.endInfoObj.activeSelf, 4);
 
         Assert.Equal("1", control.txtWrong.text);
@@ -124,7 +131,8 @@ public class ScorePracticeTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J17: homework without a piano says so and does not start; the accompaniment and metronome switches.
+    // J17: homework without a piano says so and does not start; the accompaniment and metronome switches; with a
+    // piano, stop during the count-in.
     [Fact]
     public void HomeworkWithoutPianoDoesNotStart()
     {
@@ -139,6 +147,15 @@ public class ScorePracticeTests
         Assert.Equal("伴奏-关闭", control.btnAccompanimentState.GetComponent<Image>().sprite.name);
         Assert.True(Host.Click(control.btnMetro.gameObject));
         Assert.Equal("节拍器-关闭", control.btnMetro.GetComponent<Image>().sprite.name);
+
+        // with the piano, stop ends the count-in and the accompaniment
+        GlobalDataHandle.ConnectType = CommonInformation.ConnectType.BLUETOOTH;
+        Host.Click(control.btnStart.gameObject);
+        Host.Step();
+        Assert.True(Host.Click(control.btnStop.gameObject));
+        Assert.False(GameObject.Find("accompaniment").GetComponent<AudioSource>().isPlaying);
+        Assert.False(control.start1Arr[0].gameObject.activeSelf);
+        Assert.Equal("开始-滑动", control.btnStart.GetComponent<Image>().sprite.name);
     }
 
     // J17: a classroom lesson (book 2's course, loaded from Resources) starts 8 s after the teacher's start without a
