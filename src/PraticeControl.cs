@@ -197,6 +197,7 @@ public class PraticeControl : MonoBehaviour
         {
         }
         var xmlText = www.text;
+        www.Dispose();
 
         // mp3
         var mp3Url = "file://" + resourcePath.mp3Path;
@@ -205,6 +206,7 @@ public class PraticeControl : MonoBehaviour
         {
         }
         audioSource.clip = www5.GetAudioClip();
+        www5.Dispose();
 
         // png
         for (var i = 0; i < resourcePath.pngList.Count; i++)
@@ -592,7 +594,7 @@ public class PraticeControl : MonoBehaviour
         btnPlayback.enabled = true;
         isPlayback = false;
         btnAccompanimentState.enabled = true;
-        btnPlayback.gameObject.SetActive(courseData.musicPractice.accompaniment);
+        btnPlayback.gameObject.SetActive(courseData.musicPractice.accompaniment && GlobalDataHandle.SelectedMusicNotice.type != PRATICE_TYPE.HOMEWORK);
         var btnStartState = Resources.Load<Sprite>("Texture/ScorePratice/V2/开始-滑动");
         btnStart.GetComponent<Image>().sprite = btnStartState;
         btnStartState = Resources.Load<Sprite>("Texture/ScorePratice/V2/停止-关闭");
@@ -884,6 +886,7 @@ public class PraticeControl : MonoBehaviour
             audioClip = Resources.Load("Sounds/请再来一遍", typeof(AudioClip)) as AudioClip;
             endInfoTxt.text = "你真棒！";
         }
+        IXVETOSounds.PlaySounds(audioClip.name, true);
 
         isScoreFinished = false;
         newPlayTag = false;
@@ -943,6 +946,10 @@ public class PraticeControl : MonoBehaviour
         if (_midiStreamSynthesizer == null)
         {
             return;
+        }
+        if (sampleBuffer.Length != data.Length)
+        {
+            sampleBuffer = new float[data.Length];
         }
         _midiStreamSynthesizer.GetNext(sampleBuffer);
         for (int i = 0; i < data.Length; i++)

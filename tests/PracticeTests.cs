@@ -19,6 +19,7 @@ public class PracticeTests
     static PraticeControl Practice(MusicNotice notice, int book = 1)
     {
         AppHost.NewScene();
+        typeof(IXVETOSounds).GetField("isHaveSoundsManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         AppHost.Unzip(book * 100 + 1);
         GlobalDataHandle.SelectedBook = book;
         GlobalDataHandle.SelectedCourse = 1;
@@ -242,6 +243,7 @@ public class PracticeTests
         Assert.Contains(AppHost.Server.Uploads, u => u.username == "xiaoming" && u.homeworkId == 1 && u.bytes == 4);
         int progress = Math.Min(3, AppHost.Server.Uploads.Count(u => u.username == "xiaoming" && u.homeworkId == 1));
         Assert.Equal(progress.ToString(), practice.txtFinishedTime1.text);
+        Assert.False(practice.btnPlayback.gameObject.activeSelf);
         Assert.Empty(Host.Exceptions);
         Host.Click(practice.btnBack.gameObject);
         Host.Step();
