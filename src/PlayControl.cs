@@ -502,6 +502,10 @@ public class PlayControl {
             }
             preNote = preNote.next;
         }
+        if (list.Count > 1 && !chordList.Exists(l => l[0].dbNote.number == list[0].dbNote.number))
+        {   //曲谱以和弦结束
+            chordList.Add(list);
+        }
         Debug.Log("chord 数量：" + chordList.Count);
         float scale = _pngPageList[0].rectTransform.sizeDelta.y / _dbScoreInfo.pageHeight;
         //按符杆上下处理
@@ -876,7 +880,7 @@ public class PlayControl {
                     }
                     else if (note.isChord && preNote != null)
                     {
-                        finePos -= preNote.duration;
+                        finePos -= preNote.duration + 1;
                     }
                     if (note.isRest == false)
                     {
@@ -941,6 +945,10 @@ public class PlayControl {
                         Debug.Log("Make music note Sequence: Repeat Backward from measure ID(" + i + ")");
                         continue;
                     }
+                    else if (!isFine)
+                    {   //本段反复已完成，下一段反复重新计数
+                        repeatCount = -1;
+                    }
 
                 }
 
@@ -948,10 +956,11 @@ public class PlayControl {
                 {
                     break;
                 }
-                if (originalXML && measure.dacapo)
+                if (originalXML && measure.dacapo && !isFine)
                 {
                     dacapoID = preNoteControl.noteID;
                     isFine = true;
+                    repeatCount = 0;    //从头再奏时不再反复
                     i = -1;
                     Debug.Log("Set Da Capo ID: " + dacapoID);
                 }
