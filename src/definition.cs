@@ -409,6 +409,9 @@ public class ScoreDatabase{
 
 	}
 	public Mono.Data.Sqlite.SqliteDataReader ExecuteQuery(string sqlQuery) {
+		if (dbCommand != null) {
+			dbCommand.Dispose ();
+		}
 		dbCommand = new Mono.Data.Sqlite.SqliteCommand(sqlQuery, dbConnection);
 		reader = dbCommand.ExecuteReader();
 		return reader;
@@ -576,11 +579,11 @@ public class ScoreDatabase{
 
 			if(name.Equals("page-height"))
 			{
-				dbScoreInfo.pageHeight = float.Parse(value);
+				dbScoreInfo.pageHeight = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if(name.Equals("page-width"))
 			{
-				dbScoreInfo.pageWidth = float.Parse(value);
+				dbScoreInfo.pageWidth = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if(name.Equals("measureAmount"))
 			{
@@ -642,7 +645,7 @@ public class ScoreDatabase{
 					{
 						measureCount++;
 					}
-					if(measureCount > 0 && dbMeasure[i].system == system.numberInpage)
+					else if(measureCount > 0 && dbMeasure[i].system == system.numberInpage && dbMeasure[i].page == system.page)
 					{
 						measureCount++;
 					}
