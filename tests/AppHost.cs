@@ -23,9 +23,9 @@ public static class AppHost
         return server;
     }
 
-    // A new scene: the engine reset, a new persistent data folder (and so new preferences), no piano, the app's
-    // first music notice (a classroom lesson's would make a course read from Resources), the main camera, the
-    // canvas toasts go to, and the kept objects the app's static constructors made once (reading the instances runs
+    // A new scene: the engine reset (and with it the kept sound manager), a new persistent data folder (and so new
+    // preferences), no piano, the app's first music notice (a classroom lesson's would make a course read from
+    // Resources), the main camera, the canvas toasts go to, and the kept objects the app's static constructors made once (reading the instances runs
     // those constructors before the reset ends their objects, so that they run no later).
     public static void NewScene()
     {
@@ -36,6 +36,7 @@ public static class AppHost
         GlobalDataHandle.SelectedMusicNotice = null;
         SocketConnect.needConnect = false;
         typeof(GlobalDataHandle).GetField("userPreferenceUtil", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(IXVETOSounds).GetField("isHaveSoundsManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         MainCamera();
         new GameObject("Canvas").AddComponent<Canvas>();
         CommonInformation.Instance = Kept<CommonInformation>();

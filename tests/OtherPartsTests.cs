@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -16,17 +15,11 @@ public class OtherPartsTests
         return manager == null ? new AudioSource[0] : manager.GetComponents<AudioSource>();
     }
 
-    static void NewSoundScene()
-    {
-        AppHost.NewScene();
-        typeof(IXVETOSounds).GetField("isHaveSoundsManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-    }
-
     // J38: a sound plays from Sounds/ on the kept SoundManager, is removed after the clip's time, and stops by name.
     [Fact]
     public void SoundPlaysIsRemovedWhenDoneAndStopsByName()
     {
-        NewSoundScene();
+        AppHost.NewScene();
         IXVETOSounds.PlaySounds("你真棒", false);
         Host.Step();
         AudioSource source = Sounds().Single();
@@ -55,7 +48,7 @@ public class OtherPartsTests
     [Fact]
     public void ReplayingAPlayingSoundAddsOrReplacesIt()
     {
-        NewSoundScene();
+        AppHost.NewScene();
         IXVETOSounds.PlaySounds("你真棒", false);
         Host.Step();
         AudioSource first = Sounds().Single();

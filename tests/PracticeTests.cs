@@ -19,7 +19,6 @@ public class PracticeTests
     static PraticeControl Practice(MusicNotice notice, int book = 1)
     {
         AppHost.NewScene();
-        typeof(IXVETOSounds).GetField("isHaveSoundsManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         AppHost.Unzip(book * 100 + 1);
         GlobalDataHandle.SelectedBook = book;
         GlobalDataHandle.SelectedCourse = 1;
