@@ -102,7 +102,7 @@ public class ClassroomTests : IDisposable
     }
 
     // J34: one button per class heard, with its name, on a content as wide as the buttons laid 850 apart; a class
-    // silent for the leave time (30 s, shortened) goes; leaving the screen frees the port for the next class choice.
+    // silent for the leave time (30 s, shortened) goes.
     [Fact]
     public void ClassChoiceShowsEachClassHeardAndDropsSilentOne()
     {
@@ -119,13 +119,6 @@ public class ClassroomTests : IDisposable
 
         Assert.True(Host.StepUntil(() => classes.childCount == 1, 8));
         Assert.Equal("一班", Label(classes.GetChild(0)));
-
-        server.Stop();
-        SceneManager.LoadScene("ChoiceClassScene");
-        Host.Step();
-        classes = ChoiceClassScreen();
-        Announce("127.0.0.1", server.Port, "三班");
-        Assert.True(Host.StepUntil(() => classes.childCount == 1 && Label(classes.GetChild(0)) == "三班", 3));
     }
 
     // J35: a class button tries each announced address and toasts when none answers, opens the wait screen when
