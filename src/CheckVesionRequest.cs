@@ -60,7 +60,6 @@ public class CheckVesionRequest : UnitySingleton<CheckVesionRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
 			if(wwwData.error != null)
 			{
 				Debug.Log("数据请求错误 CheckVesionRequest");
@@ -68,6 +67,7 @@ public class CheckVesionRequest : UnitySingleton<CheckVesionRequest>
 			}
 			else
 			{
+				jd = JsonMapper.ToObject(wwwData.text);
 				Debug.Log("Success CheckVesionRequest");
 			}
         }

@@ -71,7 +71,6 @@ public class CourseUpdateRequest : UnitySingleton<CourseUpdateRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
 			if(wwwData.error != null)
 			{
 				Debug.Log("数据请求错误 CourseUpdateRequest");
@@ -79,6 +78,7 @@ public class CourseUpdateRequest : UnitySingleton<CourseUpdateRequest>
 			}
 			else
 			{
+				jd = JsonMapper.ToObject(wwwData.text);
 				Debug.Log("Success CourseUpdateRequest");
 			}
         }

@@ -69,8 +69,6 @@ public class DailySignHistoryRequest : UnitySingleton<DailySignHistoryRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
-			JsonData state	 = jd["state"];
 			if(wwwData.error != null)
 			{
 				Debug.Log("数据请求错误 DailySignHistoryRequest");
@@ -78,6 +76,8 @@ public class DailySignHistoryRequest : UnitySingleton<DailySignHistoryRequest>
 			}
 			else
 			{
+				jd = JsonMapper.ToObject(wwwData.text);
+				JsonData state	 = jd["state"];
 				if(state.ToString() == "1")
 				{
 					Debug.Log("Success DailySignHistoryRequest");

@@ -32,8 +32,6 @@ public class DailySignRequest : UnitySingleton<DailySignRequest>
         JsonData jd = null;
         if (wwwData.isDone)
         {
-            jd = JsonMapper.ToObject(wwwData.text);
-            JsonData state = jd["state"];
             if (wwwData.error != null)
             {
                 Debug.Log("数据请求错误 DailySignRequest");
@@ -41,6 +39,8 @@ public class DailySignRequest : UnitySingleton<DailySignRequest>
             }
             else
             {
+                jd = JsonMapper.ToObject(wwwData.text);
+                JsonData state = jd["state"];
                 if (state.ToString() == "1")
                 {
                     Debug.Log("Success DailySignRequest");

@@ -80,8 +80,6 @@ public class HomeworeUploadRequest : UnitySingleton<HomeworeUploadRequest>
         {
             requestBack = true;
             Debug.Log("HomeworeUploadRequest back " + wwwData.text);
-            jd = JsonMapper.ToObject(wwwData.text);
-            JsonData state = jd["state"];
             if (wwwData.error != null)
             {
                 Debug.Log("数据请求错误 HomeworeUploadRequest");
@@ -89,6 +87,8 @@ public class HomeworeUploadRequest : UnitySingleton<HomeworeUploadRequest>
             }
             else
             {
+                jd = JsonMapper.ToObject(wwwData.text);
+                JsonData state = jd["state"];
                 if (state.ToString() == "1")
                 {
                     Debug.Log("Success HomeworeUploadRequest");

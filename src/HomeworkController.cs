@@ -97,6 +97,10 @@ public class HomeworkController : MonoBehaviour {
 
     void HomeworkUpdateRequestCallBack(JsonData data)
     {
+        if (data == null)
+        {
+            return;
+        }
         homeworkList.Clear();
 
         JsonData list = data["list"];

@@ -62,8 +62,6 @@ public class HomeworkUpdateRequest : UnitySingleton<HomeworkUpdateRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
-            JsonData state = jd["state"];
             if (wwwData.error != null)
             {
                 Debug.Log("数据请求错误 HomeUpdateRequest");
@@ -71,6 +69,8 @@ public class HomeworkUpdateRequest : UnitySingleton<HomeworkUpdateRequest>
             }
             else
             {
+                jd = JsonMapper.ToObject(wwwData.text);
+                JsonData state = jd["state"];
                 if (state.ToString() == "1")
                 {
                     Debug.Log("Success HomeUpdateRequest");

@@ -63,7 +63,6 @@ public class LKConfigRequest : UnitySingleton<LKConfigRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
             Debug.Log(wwwData.text);
             if (wwwData.error != null)
             {
@@ -72,6 +71,7 @@ public class LKConfigRequest : UnitySingleton<LKConfigRequest>
             }
             else
             {
+                jd = JsonMapper.ToObject(wwwData.text);
                 UpdateConfig(jd);
                 Debug.Log("Success LKConfigRequest");
             }

@@ -54,8 +54,8 @@ public class LoginRequest : UnitySingleton<LoginRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
-            JsonData stateData = jd["state"];
+            jd = wwwData.error == null ? JsonMapper.ToObject(wwwData.text) : null;
+            JsonData stateData = jd == null ? null : jd["state"];
             if(wwwData.error != null)
             {
                 Debug.Log("数据请求错误");

@@ -31,8 +31,8 @@ public class MusicPracticeRequest : UnitySingleton<MusicPracticeRequest>
         JsonData jd = null;
         if (wwwData.isDone)
         {
-            jd = JsonMapper.ToObject(wwwData.text);
-            JsonData stateData = jd["state"];
+            jd = wwwData.error == null ? JsonMapper.ToObject(wwwData.text) : null;
+            JsonData stateData = jd == null ? null : jd["state"];
 
             if (wwwData.error != null)
             {

@@ -96,6 +96,10 @@ public class SignController : MonoBehaviour {
 
     void SignHistoryCallBack(JsonData data)
     {
+        if (data == null)
+        {
+            return;
+        }
         JsonData list = data["list"];
 
         if (list != null)

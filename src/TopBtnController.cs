@@ -53,6 +53,10 @@ public class TopBtnController : UnitySingleton<TopBtnController> {
 
     void UserInfoCallBack(JsonData jd)
     {
+        if (jd == null)
+        {
+            return;
+        }
         JsonData name = jd["name"];
         JsonData ck = jd["classroom"];
 

@@ -60,8 +60,8 @@ public class UserInfoRequest : UnitySingleton<UserInfoRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = JsonMapper.ToObject(wwwData.text);
-            JsonData stateData = jd["state"];
+            jd = wwwData.error == null ? JsonMapper.ToObject(wwwData.text) : null;
+            JsonData stateData = jd == null ? null : jd["state"];
 
             if (wwwData.error != null)
             {

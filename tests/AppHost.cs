@@ -1,8 +1,13 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading.Tasks;
 using Server;
 using UnityEngine;
 
@@ -79,6 +84,48 @@ public static class AppHost
         {
             byte[] zip = client.GetByteArrayAsync(Server.Url + "/iknow/app/piano/music/" + courseId + ".zip").Result;
             new ZipArchive(new MemoryStream(zip)).ExtractToDirectory(Host.PersistentDataPath);
+        }
+    }
+
+    // A server that answers every request with 502 and a page that is not JSON, as a failing gateway does.
+    public static readonly string FailingServer = StartFailingServer();
+
+    static string StartFailingServer()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+        free.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        Task.Run(() =>
+        {
+            while (true)
+            {
+                HttpListenerResponse response = listener.GetContext().Response;
+                response.StatusCode = 502;
+                response.Close(Encoding.UTF8.GetBytes("<html><body>502 Bad Gateway</body></html>"), false);
+            }
+        });
+        return url;
+    }
+
+    // Points one of the app's addresses (a field of GlobalInfomationUtilClass, its initial values set first so that
+    // they do not come after) at the failing server while test runs.
+    public static void Failing(string url, Action test)
+    {
+        RuntimeHelpers.RunClassConstructor(typeof(GlobalInfomationUtilClass).TypeHandle);
+        FieldInfo field = typeof(GlobalInfomationUtilClass).GetField(url, BindingFlags.NonPublic | BindingFlags.Static);
+        object kept = field.GetValue(null);
+        field.SetValue(null, FailingServer);
+        try
+        {
+            test();
+        }
+        finally
+        {
+            field.SetValue(null, kept);
         }
     }
 

@@ -157,6 +157,13 @@ public class CourseTests
         Assert.True(Host.StepUntil(() => bar.ClassText.text == "一年级一班", 7));
         Assert.Equal("姓名：王小明", bar.NameText.text);
         Assert.Equal("第二册", bar.BookText.text);
+
+        // An answer with an error keeps the bar as it was.
+        AppHost.Failing("userDataURL", bar.Reload);
+        Assert.True(Host.StepUntil(() => Host.Log.Contains("数据请求错误 UserInfoRequest"), 5));
+        Host.Step();
+        Assert.Equal("一年级一班", bar.ClassText.text);
+        Assert.Empty(Host.Exceptions);
     }
 
     // J7: the course buttons show the server's course names and those the book lacks hide; back twice quits.

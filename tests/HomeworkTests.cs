@@ -58,6 +58,13 @@ public class HomeworkTests
         second = content.GetChild(1);
         Assert.Equal("1/1", Text(second, "ProText"));
         Assert.True(second.Find("bgGou").gameObject.activeSelf);
+
+        // A refresh the server answers with an error keeps the list.
+        AppHost.Failing("homeworkURL", () => Host.Click(home.UpdataBtn.gameObject));
+        Assert.True(Host.StepUntil(() => Host.Log.Contains("数据请求错误 HomeUpdateRequest"), 5));
+        Host.Step();
+        Assert.Equal(3, content.childCount);
+        Assert.Empty(Host.Exceptions);
     }
 
     // J22: a click on an item of a current course checks for updates and opens its practice.
@@ -170,6 +177,13 @@ public class HomeworkTests
         Host.Click(sign.SignBtn.gameObject);
         Assert.True(Host.StepUntil(() => mark.activeSelf, 5));
         Assert.Equal(today.ToString("yyyy-MM-dd"), Assert.Single(AppHost.Server.SignIns("xiaohong")));
+
+        // A month the server answers with an error lets the next month be asked at once.
+        AppHost.Failing("signHistoryURL", () => Host.Click(sign.LeftBtn.gameObject));
+        Assert.True(Host.StepUntil(() => Host.Log.Contains("数据请求错误 DailySignHistoryRequest"), 5));
+        Host.Click(sign.RightBtn.gameObject);
+        Assert.True(Host.StepUntil(() => mark.activeSelf, 5));
+        Assert.Empty(Host.Exceptions);
     }
 
     // J25: a practice is reported to the server, which counts it, and its answer is handed back.
@@ -185,5 +199,44 @@ public class HomeworkTests
         Assert.True(Host.StepUntil(() => answer != null, 5));
         Assert.Equal("1", answer["state"].ToString());
         Assert.Equal(before + 1, AppHost.Server.PracticeCount("xiaoming"));
+    }
+
+    // J3, J7, J9, J16, J23, J25: a request the server answers with an error page calls back with null, and takes the
+    // next request at once.
+    [Theory]
+    [InlineData("checkVesionUrl")]
+    [InlineData("logingURL")]
+    [InlineData("lkConfigUrl")]
+    [InlineData("courseUpdateUrl")]
+    [InlineData("homeworkUploadURL")]
+    [InlineData("signURL")]
+    [InlineData("practiceMusicURL")]
+    public void ErrorAnswerCallsBackWithNull(string url)
+    {
+        AppHost.NewScene();
+        GameObject requests = new GameObject("Requests");
+        string mp3 = Path.Combine(Host.PersistentDataPath, "record.mp3");
+        File.WriteAllBytes(mp3, new byte[4]);
+        int answers = 0;
+        void Back(JsonData data) { answers += data == null ? 1 : 9; }
+        Action request = null;
+        switch (url)
+        {
+            case "checkVesionUrl": requests.AddComponent<CheckVesionRequest>(); request = () => UnitySingleton<CheckVesionRequest>.Instance.Request("android", "", 2, Back); break;
+            case "logingURL": requests.AddComponent<LoginRequest>(); request = () => UnitySingleton<LoginRequest>.Instance.Request("xiaoming", "123456", Back); break;
+            case "lkConfigUrl": requests.AddComponent<LKConfigRequest>(); request = () => UnitySingleton<LKConfigRequest>.Instance.Request(Back); break;
+            case "courseUpdateUrl": requests.AddComponent<CourseUpdateRequest>(); request = () => UnitySingleton<CourseUpdateRequest>.Instance.Request(201, 0, Back); break;
+            case "homeworkUploadURL": requests.AddComponent<HomeworeUploadRequest>(); request = () => UnitySingleton<HomeworeUploadRequest>.Instance.Request(1, "commit", 0, mp3, Back); break;
+            case "signURL": requests.AddComponent<DailySignRequest>(); request = () => UnitySingleton<DailySignRequest>.Instance.Request(Back); break;
+            case "practiceMusicURL": requests.AddComponent<MusicPracticeRequest>(); request = () => UnitySingleton<MusicPracticeRequest>.Instance.Request(Back); break;
+        }
+        AppHost.Failing(url, () =>
+        {
+            request();
+            Assert.True(Host.StepUntil(() => answers == 1, 5));
+            request();
+            Assert.True(Host.StepUntil(() => answers == 2, 5));
+        });
+        Assert.Empty(Host.Exceptions);
     }
 }
