@@ -41,6 +41,7 @@ public class CourseUpdateRequest : UnitySingleton<CourseUpdateRequest>
             return;
         }
         RequestCallBack = listen;
+        requestBack = false;
         inRequest = true;
         requestIenum = HttpGet(id,version);
         StartCoroutine(requestIenum);
@@ -106,13 +107,13 @@ public class CourseUpdateRequest : UnitySingleton<CourseUpdateRequest>
         }
 		DownLoadCallBack = listen;
 		ProgressCallBack = proListen;
-		StartCoroutine(DownLoadFile(url));
+		StartCoroutine("DownLoadFile", url);
 	}
 
 	public void StopDownFile()
     {
         DownLoadCallBack = null;
-        StopAllCoroutines();
+        StopCoroutine("DownLoadFile");
     }
 
 	IEnumerator DownLoadFile(string url)
@@ -131,7 +132,14 @@ public class CourseUpdateRequest : UnitySingleton<CourseUpdateRequest>
 		{
 			Debug.Log("xxxxx www.error" + www.error);
 			Debug.Log("xxxxx www.size" + www.size);
+			if (www.error != null)
+			{
+				ToastMessage.ShowMessage("请检查网络连接","Canvas", 2000);
+				www.Dispose();
+				yield break;
+			}
 			byte[] bytes = www.bytes;//储存下载下来的数据
+			www.Dispose();
 
             int current_len = bytes.Length;
 

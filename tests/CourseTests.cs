@@ -214,7 +214,8 @@ public class CourseTests
     }
 
     // J9: a course newer on the server says "更新"; close hides the panel; during a download it asks first, close
-    // again and continue go back, cancel stops the download; without network the button only asks to reconnect.
+    // again and continue go back, cancel stops the download but not a course click's request; a failed download
+    // opens nothing; without network the button only asks to reconnect.
     [Fact]
     public void UpdatePanelCloseContinueCancelAndNetworkStates()
     {
@@ -243,10 +244,21 @@ public class CourseTests
         Host.Click(update.ContinueBtn.gameObject);
         Assert.True(update.Panel1.activeSelf);
         Host.Click(update.CloseBtn.gameObject);
+        Host.Click(items[0].gameObject);
         Host.Click(update.CancelBtn.gameObject);
         Assert.False(update.gameObject.activeSelf);
         Host.StepFor(1);
+        Assert.True(update.gameObject.activeSelf);
         Assert.Equal(string.Empty, Host.Scene);
+        Assert.Empty(AndroidHost.Calls);
+
+        // A download the server answers with an error says so, and neither unzips nor opens the course.
+        bool opened = false;
+        update.ShowPanl(JsonMapper.ToObject("{\"result\":1,\"music\":\"" + AppHost.FailingServer + "\"}"), 0, () => opened = true);
+        Host.Click(update.UpdateBtn.gameObject);
+        Assert.True(Host.StepUntil(() => AppHost.Toast() == "请检查网络连接", 5));
+        Host.StepFor(0.5f);
+        Assert.False(opened);
         Assert.Empty(AndroidHost.Calls);
 
         Host.InternetReachability = NetworkReachability.NotReachable;
