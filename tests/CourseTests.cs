@@ -157,6 +157,13 @@ public class CourseTests
         Assert.True(Host.StepUntil(() => bar.ClassText.text == "一年级一班", 7));
         Assert.Equal("姓名：王小明", bar.NameText.text);
         Assert.Equal("第二册", bar.BookText.text);
+
+        // An answer with an error keeps the bar as it was.
+        AppHost.Failing("userDataURL", bar.Reload);
+        Assert.True(Host.StepUntil(() => Host.Log.Contains("数据请求错误 UserInfoRequest"), 5));
+        Host.Step();
+        Assert.Equal("一年级一班", bar.ClassText.text);
+        Assert.Empty(Host.Exceptions);
     }
 
     // J7: the course buttons show the server's course names and those the book lacks hide; back twice quits.
@@ -207,7 +214,8 @@ public class CourseTests
     }
 
     // J9: a course newer on the server says "更新"; close hides the panel; during a download it asks first, close
-    // again and continue go back, cancel stops the download; without network the button only asks to reconnect.
+    // again and continue go back, cancel stops the download but not a course click's request; a failed download
+    // opens nothing; without network the button only asks to reconnect.
     [Fact]
     public void UpdatePanelCloseContinueCancelAndNetworkStates()
     {
@@ -236,10 +244,21 @@ public class CourseTests
         Host.Click(update.ContinueBtn.gameObject);
         Assert.True(update.Panel1.activeSelf);
         Host.Click(update.CloseBtn.gameObject);
+        Host.Click(items[0].gameObject);
         Host.Click(update.CancelBtn.gameObject);
         Assert.False(update.gameObject.activeSelf);
         Host.StepFor(1);
+        Assert.True(update.gameObject.activeSelf);
         Assert.Equal(string.Empty, Host.Scene);
+        Assert.Empty(AndroidHost.Calls);
+
+        // A download the server answers with an error says so, and neither unzips nor opens the course.
+        bool opened = false;
+        update.ShowPanl(JsonMapper.ToObject("{\"result\":1,\"music\":\"" + AppHost.FailingServer + "\"}"), 0, () => opened = true);
+        Host.Click(update.UpdateBtn.gameObject);
+        Assert.True(Host.StepUntil(() => AppHost.Toast() == "请检查网络连接", 5));
+        Host.StepFor(0.5f);
+        Assert.False(opened);
         Assert.Empty(AndroidHost.Calls);
 
         Host.InternetReachability = NetworkReachability.NotReachable;
