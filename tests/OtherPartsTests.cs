@@ -157,7 +157,8 @@ public class OtherPartsTests
         Assert.True(Host.StepUntil(() => Host.Scene == "LoveKeyboardMainScene", 3));
     }
 
-    // J40: the drift stays within its range and moves; the rocking goes up to its maximum and back.
+    // J40: the drift stays within its range and moves, at a fractional speed too; the rocking goes up to its maximum
+    // and back.
     [Fact]
     public void DriftStaysInRangeAndRockingGoesUpAndBack()
     {
@@ -183,23 +184,14 @@ public class OtherPartsTests
         Assert.All(places, p => Assert.True(System.Math.Abs(p.x - 100) <= 3 && System.Math.Abs(p.y - 100) <= 3));
         Assert.InRange(top, 0.03f, 0.045f);
         Assert.True(back);
-    }
 
-    // J40: at a fractional speed the drift still lands on its target (a whole offset from its start) and goes on.
-    [Fact]
-    public void DriftAtFractionalSpeedReachesItsTarget()
-    {
-        AppHost.NewScene();
-        GameObject go = new GameObject("Cloud");
-        go.transform.localPosition = new Vector3(100, 100, 0);
-        DriftAnimations drift = go.AddComponent<DriftAnimations>();
-        drift.RangeX = 3;
-        drift.RangeY = 3;
+        // At a fractional speed it still lands on a target (a whole offset from its start) and goes on.
         drift.speed = 0.3f;
+        Vector3 from = go.transform.localPosition;
         Assert.True(Host.StepUntil(() =>
         {
             Vector3 p = go.transform.localPosition;
-            return p != new Vector3(100, 100, 0) && p.x == Mathf.RoundToInt(p.x) && p.y == Mathf.RoundToInt(p.y);
+            return p != from && p.x == Mathf.RoundToInt(p.x) && p.y == Mathf.RoundToInt(p.y);
         }, 4));
     }
 
