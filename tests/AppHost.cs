@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Server;
 using UnityEngine;
 
-// The host's part for the tests (DESIGN.md, The host's part): one web backend stand-in for the whole run, whose
+// The host's part for the tests: one web backend stand-in for the whole run, whose
 // address the app reads at start, and each screen built as its scene would be.
 public static class AppHost
 {

@@ -4,7 +4,7 @@ using Xunit;
 
 public class BookTests
 {
-    // J8: the book button opens the panel of two books, the selected one highlighted; a choice sets the book,
+    // The book button opens the panel of two books, the selected one highlighted; a choice sets the book,
     // resets the course and reopens the course choice.
     [Fact]
     public void BookPanelShowsBooksAndChoosingOneOpensCourseChoice()

@@ -87,7 +87,7 @@ public class ClassroomTests : IDisposable
         Assert.True(Host.StepUntil(() => Host.Scene == "WaitScene", 5));
     }
 
-    // J1: the logo keeps the screen awake and after 2 s opens the class choice.
+    // The logo keeps the screen awake and after 2 s opens the class choice.
     [Fact]
     public void LogoKeepsScreenAwakeAndOpensClassChoice()
     {
@@ -101,7 +101,7 @@ public class ClassroomTests : IDisposable
         Assert.True(Host.StepUntil(() => Host.Scene == "ChoiceClassScene", 1));
     }
 
-    // J34: one button per class heard, with its name, on a content as wide as the buttons laid 850 apart; a class
+    // One button per class heard, with its name, on a content as wide as the buttons laid 850 apart; a class
     // silent for the leave time (30 s, shortened) goes.
     [Fact]
     public void ClassChoiceShowsEachClassHeardAndDropsSilentOne()
@@ -121,7 +121,7 @@ public class ClassroomTests : IDisposable
         Assert.Equal("一班", Label(classes.GetChild(0)));
     }
 
-    // J35: a class button tries each announced address and toasts when none answers, opens the wait screen when
+    // A class button tries each announced address and toasts when none answers, opens the wait screen when
     // one does; hello gives the key; answered heartbeats keep the connection, their loss closes it; it reconnects
     // until five tries fail, then goes back to the class choice, the wait screen opened once. (Heartbeat and
     // reconnect times shortened.)
@@ -163,7 +163,7 @@ public class ClassroomTests : IDisposable
         Assert.Equal(1, waitLoads);
     }
 
-    // J36: the state lists the children not on line; choosing one enters the class and opens the wait screen;
+    // The state lists the children not on line; choosing one enters the class and opens the wait screen;
     // type 2 opens the lesson through the loading screen, type 0 the wait screen; close and kick go back, and the
     // next lesson opens again.
     [Fact]
@@ -229,7 +229,7 @@ public class ClassroomTests : IDisposable
             "ChoiceClassScene", "WaitScene", "LoadingScene", "HomeworkPratice", "WaitScene" }, loads);
     }
 
-    // J37: the classroom lesson's end, as the score practice sends it, reaches the server as interaction-complete.
+    // The classroom lesson's end, as the score practice sends it, reaches the server as interaction-complete.
     [Fact]
     public void LessonEndReachesServerAsInteractionComplete()
     {

@@ -85,7 +85,7 @@ public class CourseTests
         return info;
     }
 
-    // J2: LoadingScene loads the target asynchronously, its bar rising to 1, then the target opens.
+    // LoadingScene loads the target asynchronously, its bar rising to 1, then the target opens.
     [Fact]
     public void LoadingSceneRaisesItsBarAndOpensTheTarget()
     {
@@ -100,7 +100,7 @@ public class CourseTests
         Assert.Equal(1f, values.Last());
     }
 
-    // J5: the log-out tip panel opens and closes; log-out clears the saved user and the selections and opens
+    // The log-out tip panel opens and closes; log-out clears the saved user and the selections and opens
     // LoginScene through LoadingScene.
     [Fact]
     public void LogOutClearsTheUserAndOpensLogin()
@@ -138,7 +138,7 @@ public class CourseTests
         Assert.True(Host.StepUntil(() => Host.Scene == "LoginScene", 5));
     }
 
-    // J6: the user bar shows the logged-in child's name and class from the server and the selected book.
+    // The user bar shows the logged-in child's name and class from the server and the selected book.
     [Fact]
     public void UserBarShowsTheChildFromTheServerAndTheBook()
     {
@@ -166,7 +166,7 @@ public class CourseTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J7: the course buttons show the server's course names and those the book lacks hide; back twice quits.
+    // The course buttons show the server's course names and those the book lacks hide; back twice quits.
     [Fact]
     public void CourseButtonsFollowTheServersTextbookAndBackTwiceQuits()
     {
@@ -186,7 +186,7 @@ public class CourseTests
         Assert.True(Host.Quitted);
     }
 
-    // J9: a course not yet on the device shows "下载"; its download is unzipped by the activity into the data folder
+    // A course not yet on the device shows "下载"; its download is unzipped by the activity into the data folder
     // and CourseInfoScene opens on it.
     [Fact]
     public void NewCourseDownloadsUnzipsAndOpensCourseInfo()
@@ -213,7 +213,7 @@ public class CourseTests
         Assert.Equal(1, ConfigDataHandle.Instance.LoadCouseData(2, 1).version);
     }
 
-    // J9: a course newer on the server says "更新"; close hides the panel; during a download it asks first, close
+    // A course newer on the server says "更新"; close hides the panel; during a download it asks first, close
     // again and continue go back, cancel stops the download but not a course click's request; a failed download
     // opens nothing; without network the button only asks to reconnect.
     [Fact]
@@ -271,7 +271,7 @@ public class CourseTests
         Assert.True(update.UpdateBtn.gameObject.activeSelf);
     }
 
-    // J9: a course click without network toasts and sends nothing; a second click while the request runs is
+    // A course click without network toasts and sends nothing; a second click while the request runs is
     // refused; a current course opens CourseInfoScene.
     [Fact]
     public void CourseClickWithoutNetworkOrTwiceIsRefusedAndCurrentCourseOpens()
@@ -300,7 +300,7 @@ public class CourseTests
         Assert.False(update.gameObject.activeSelf);
     }
 
-    // J10: the course info shows the title and one panel per piece; practice opens NormalPratice through
+    // The course info shows the title and one panel per piece; practice opens NormalPratice through
     // LoadingScene; close and the back key open CourseChoiceScene.
     [Fact]
     public void CourseInfoShowsPiecesPracticeOpensAndCloseReturns()

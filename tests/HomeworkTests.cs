@@ -33,7 +33,7 @@ public class HomeworkTests
         return item.Find(child).GetComponent<Text>().text;
     }
 
-    // J22: the list shows the server's homework (name, dates, progress, tick when done); refresh asks again.
+    // The list shows the server's homework (name, dates, progress, tick when done); refresh asks again.
     [Fact]
     public void HomeworkListShowsServerHomeworkAndRefreshAsksAgain()
     {
@@ -67,7 +67,7 @@ public class HomeworkTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J22: a click on an item of a current course checks for updates and opens its practice.
+    // A click on an item of a current course checks for updates and opens its practice.
     [Fact]
     public void HomeworkClickOnCurrentCourseOpensPractice()
     {
@@ -129,7 +129,7 @@ public class HomeworkTests
         }
     }
 
-    // J23: the calendar is right for every month of four years back (so a leap February), across year ends both ways.
+    // The calendar is right for every month of four years back (so a leap February), across year ends both ways.
     [Fact]
     public void SignCalendarIsRightForEveryMonthAcrossYears()
     {
@@ -150,7 +150,7 @@ public class HomeworkTests
         }
     }
 
-    // J23: signing in marks today from the server's history; a second history request while one runs is refused;
+    // Signing in marks today from the server's history; a second history request while one runs is refused;
     // without network the sign-in toasts and sends nothing.
     [Fact]
     public void SignInMarksTodayFromServerHistory()
@@ -186,7 +186,7 @@ public class HomeworkTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J25: a practice is reported to the server, which counts it, and its answer is handed back.
+    // A practice is reported to the server, which counts it, and its answer is handed back.
     [Fact]
     public void PracticeIsReportedToServer()
     {
@@ -201,7 +201,7 @@ public class HomeworkTests
         Assert.Equal(before + 1, AppHost.Server.PracticeCount("xiaoming"));
     }
 
-    // J3, J7, J9, J16, J23, J25: a request the server answers with an error page calls back with null, and takes the
+    // A request the server answers with an error page calls back with null, and takes the
     // next request at once.
     [Theory]
     [InlineData("checkVesionUrl")]

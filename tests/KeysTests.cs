@@ -37,7 +37,7 @@ public class KeysTests
         return clicks;
     }
 
-    // J18: the piano's messages (several pairs in one) and the on-screen keys press and release keys in KbdReciver
+    // The piano's messages (several pairs in one) and the on-screen keys press and release keys in KbdReciver
     // and colour them on the panel; ids outside 1..88 are ignored.
     [Fact]
     public void PianoMessagesAndScreenKeysPressAndColourKeys()
@@ -80,7 +80,7 @@ public class KeysTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J19: the metronome plays its fixed number of clicks through a SynthUtil; the endless one clicks until stopped,
+    // The metronome plays its fixed number of clicks through a SynthUtil; the endless one clicks until stopped,
     // holds while isPlayFinished and goes on when it is cleared.
     [Fact]
     public void MetronomeClicksThroughSynthUtil()
@@ -105,7 +105,7 @@ public class KeysTests
         Assert.Equal(0, CountClicks(synth, 0.6f));
     }
 
-    // J19: MidiController's metronome clicks through a SynthUtil that is set up, has an AudioSource to be heard
+    // MidiController's metronome clicks through a SynthUtil that is set up, has an AudioSource to be heard
     // through and outlives a scene load.
     [Fact]
     public void MidiControllerMetronomeClicks()
@@ -120,7 +120,7 @@ public class KeysTests
         Assert.Equal(2, CountClicks(SynthUtil.Instance.GetSynthesizer(), 0.9f));
     }
 
-    // J20: SynthUtil turns notes on and off in the synthesizer, shifted per platform (Android one down, iPhone 20
+    // SynthUtil turns notes on and off in the synthesizer, shifted per platform (Android one down, iPhone 20
     // up), and the synthesizer renders them into samples.
     [Theory]
     [InlineData(RuntimePlatform.Android, 39)]

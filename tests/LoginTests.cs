@@ -39,7 +39,7 @@ public class LoginTests
         Assert.True(Host.Click(welcome.LoginBtn));
     }
 
-    // J3: a known account stores the token and the user in the preferences file and opens the course choice.
+    // A known account stores the token and the user in the preferences file and opens the course choice.
     [Fact]
     public void KnownAccountLogsInAndOpensCourseChoice()
     {
@@ -55,7 +55,7 @@ public class LoginTests
         Assert.Contains("\"username\":\"xiaoming\",\"password\":\"123456\"", saved);
     }
 
-    // J3: a wrong password says so, stores nothing and lets the user try again.
+    // A wrong password says so, stores nothing and lets the user try again.
     [Fact]
     public void WrongPasswordToastsAndReenablesButton()
     {
@@ -68,7 +68,7 @@ public class LoginTests
         Assert.Equal("", Host.Scene);
     }
 
-    // J3: an empty name or password gives its toast and sends nothing.
+    // An empty name or password gives its toast and sends nothing.
     [Fact]
     public void EmptyFieldToastsAndSendsNothing()
     {
@@ -83,7 +83,7 @@ public class LoginTests
         Assert.Equal("", Host.Scene);
     }
 
-    // J3: without a network the click gives its toast and sends nothing.
+    // Without a network the click gives its toast and sends nothing.
     [Fact]
     public void NoNetworkToasts()
     {
@@ -97,7 +97,7 @@ public class LoginTests
         Assert.Equal("", Host.Scene);
     }
 
-    // J3, J4: with a current version no panel shows and saved credentials log in by themselves.
+    // With a current version no panel shows and saved credentials log in by themselves.
     [Fact]
     public void CurrentVersionShowsNoPanelAndSavedUserLogsIn()
     {
@@ -109,7 +109,7 @@ public class LoginTests
         Assert.False(welcome.CheckVesionPanl.activeSelf);
     }
 
-    // J4: an older version opens the update panel with the new version (and keeps the saved user from logging in);
+    // An older version opens the update panel with the new version (and keeps the saved user from logging in);
     // update opens the URL, close hides the panel.
     [Fact]
     public void OlderVersionOpensUpdatePanel()
@@ -136,7 +136,7 @@ public class LoginTests
         }
     }
 
-    // J4: a forced update hides the close button.
+    // A forced update hides the close button.
     [Fact]
     public void ForcedUpdateCannotBeClosed()
     {

@@ -27,7 +27,7 @@ public class MainSceneTests
         return button;
     }
 
-    // J11: each music theory item shows its item's name or hides itself; a click opens the item's scene.
+    // Each music theory item shows its item's name or hides itself; a click opens the item's scene.
     [Fact]
     public void MusicTheoryItemsShowTheirNameAndOpenTheirScene()
     {
@@ -57,7 +57,7 @@ public class MainSceneTests
         Assert.Equal("MazeScene", Loaded());
     }
 
-    // J12: the story movie plays from its name, or from the downloaded file when it exists.
+    // The story movie plays from its name, or from the downloaded file when it exists.
     [Fact]
     public void MovieButtonPlaysStoryMovieDownloadedFileFirst()
     {
@@ -96,7 +96,7 @@ public class MainSceneTests
         return images;
     }
 
-    // J13: the map's three images wrap round as it scrolls either way, and keep their places when the map returns.
+    // The map's three images wrap round as it scrolls either way, and keep their places when the map returns.
     [Fact]
     public void MapImagesWrapAsMapScrollsAndKeepTheirPlacesOnReturn()
     {
@@ -126,7 +126,7 @@ public class MainSceneTests
         Assert.Equal(3, ScrollBgController.curIndex);
     }
 
-    // J24: the rank button opens RankScene unless there; the list has listCount rows and fits them; close goes back.
+    // The rank button opens RankScene unless there; the list has listCount rows and fits them; close goes back.
     [Fact]
     public void RankSceneListsRowsAndClosesToCourseChoice()
     {
@@ -171,7 +171,7 @@ public class MainSceneTests
         return button;
     }
 
-    // J26: the homework and sign buttons remember the map's position and open their scene unless there; the back
+    // The homework and sign buttons remember the map's position and open their scene unless there; the back
     // button opens CourseInfoScene.
     [Fact]
     public void SceneButtonsRememberMapPositionAndOpenTheirScene()

@@ -15,7 +15,7 @@ public class OtherPartsTests
         return manager == null ? new AudioSource[0] : manager.GetComponents<AudioSource>();
     }
 
-    // J38: a sound plays from Sounds/ on the kept SoundManager, is removed after the clip's time, and stops by name.
+    // A sound plays from Sounds/ on the kept SoundManager, is removed after the clip's time, and stops by name.
     [Fact]
     public void SoundPlaysIsRemovedWhenDoneAndStopsByName()
     {
@@ -97,7 +97,7 @@ public class OtherPartsTests
         }
     }
 
-    // J39: the role walks to the question; the right answer walks on to the next one, and after the last one to the
+    // The role walks to the question; the right answer walks on to the next one, and after the last one to the
     // last waypoint, where it stops; a right answer on the last waypoint leaves it there.
     [Fact]
     public void MazeRoleWalksToQuestionAndRightAnswerWalksOn()
@@ -128,7 +128,7 @@ public class OtherPartsTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J39: the wrong answer shows the trap, the role falls in and the game is over; retry puts it back; back
+    // The wrong answer shows the trap, the role falls in and the game is over; retry puts it back; back
     // opens the main scene through the loading scene.
     [Fact]
     public void MazeWrongAnswerEndsGameRetryRestartsBackGoesToMain()
@@ -157,7 +157,7 @@ public class OtherPartsTests
         Assert.True(Host.StepUntil(() => Host.Scene == "LoveKeyboardMainScene", 3));
     }
 
-    // J40: the drift stays within its range and moves, at a fractional speed too; the rocking goes up to its maximum
+    // The drift stays within its range and moves, at a fractional speed too; the rocking goes up to its maximum
     // and back.
     [Fact]
     public void DriftStaysInRangeAndRockingGoesUpAndBack()
@@ -201,7 +201,7 @@ public class OtherPartsTests
         public void Open(GameObject go) { OpenSpecificChildUI(go); }
     }
 
-    // J41: rays pass through; screens are enabled, disabled and opened; this machine's IPv4 address; files checked.
+    // Rays pass through; screens are enabled, disabled and opened; this machine's IPv4 address; files checked.
     [Fact]
     public void SmallHelpersWork()
     {

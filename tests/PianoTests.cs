@@ -53,7 +53,7 @@ public class PianoTests
         return button;
     }
 
-    // J27: the connect button's icon follows the connection; a click while connected names the device,
+    // The connect button's icon follows the connection; a click while connected names the device,
     // otherwise it opens the Bluetooth panel and asks the device to scan.
     [Fact]
     public void ConnectButtonFollowsConnectionAndOpensSearch()
@@ -89,7 +89,7 @@ public class PianoTests
         Assert.Equal("未连接", Icon(button));
     }
 
-    // J28: a search result of two devices gives two named rows 80 apart in content sized to fit, and the
+    // A search result of two devices gives two named rows 80 apart in content sized to fit, and the
     // refresh button works again; a row's click hides the panel and asks the device to connect to its mac.
     [Fact]
     public void SearchResultListsDevicesAndRowConnects()
@@ -130,7 +130,7 @@ public class PianoTests
         Assert.Equal(2, content.childCount);
     }
 
-    // J28: a refresh removes the old rows and scans again; an empty result or a failure shows the no-device text.
+    // A refresh removes the old rows and scans again; an empty result or a failure shows the no-device text.
     [Fact]
     public void RefreshClearsRowsAndNoDeviceShowsText()
     {
@@ -164,7 +164,7 @@ public class PianoTests
         Assert.True(panel.btnRefresh.enabled);
     }
 
-    // J29: each device callback sets the connection type and toasts; a keyboard message while unconnected
+    // Each device callback sets the connection type and toasts; a keyboard message while unconnected
     // counts as a Bluetooth connection.
     [Fact]
     public void DeviceCallbacksSetConnectionType()
@@ -197,7 +197,7 @@ public class PianoTests
         Assert.Empty(AndroidHost.Calls);
     }
 
-    // J29: MIDI joining closes Bluetooth; a USB join closes Bluetooth first, connects USB when unconnected,
+    // MIDI joining closes Bluetooth; a USB join closes Bluetooth first, connects USB when unconnected,
     // and leaves a USB or MIDI connection alone.
     [Fact]
     public void MidiAndUsbCloseBluetooth()
@@ -220,7 +220,7 @@ public class PianoTests
         Assert.Equal(new[] { "createusbConnection" }, AndroidHost.Calls.ConvertAll(c => c.method));
     }
 
-    // J29: KbdReciver asks for the Bluetooth state and scans when it is off; its connect listener sets the
+    // KbdReciver asks for the Bluetooth state and scans when it is off; its connect listener sets the
     // type and the connect button's icon, and a "false" answer leaves the piano unconnected.
     [Fact]
     public void KeyboardReceiverConnectListenerSetsTypeAndIcon()
@@ -253,7 +253,7 @@ public class PianoTests
         Assert.True(panel.gameObject.activeSelf);
     }
 
-    // J30: the classroom connect icon and its toast follow the connection.
+    // The classroom connect icon and its toast follow the connection.
     [Fact]
     public void ClassroomConnectIconFollowsConnection()
     {
@@ -289,7 +289,7 @@ public class PianoTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J31: leaving or pausing the app drops every connection but MIDI; the disconnect notice drops it and toasts.
+    // Leaving or pausing the app drops every connection but MIDI; the disconnect notice drops it and toasts.
     [Fact]
     public void FocusLossAndDisconnectDropConnection()
     {
@@ -315,7 +315,7 @@ public class PianoTests
         Assert.Equal("钢琴已断开", AppHost.Toast());
     }
 
-    // J32: a handler can consume the back key; two presses 300 ms apart raise the double press, 700 ms apart not.
+    // A handler can consume the back key; two presses 300 ms apart raise the double press, 700 ms apart not.
     [Fact]
     public void BackKeySingleAndDoublePress()
     {

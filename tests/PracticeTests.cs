@@ -102,7 +102,7 @@ public class PracticeTests
         return marks;
     }
 
-    // J14: practice counts in, follows the audio clock, marks every note from the piano's keys and ends with the
+    // Practice counts in, follows the audio clock, marks every note from the piano's keys and ends with the
     // all-right message; played again with no keys it ends with the other one.
     [Fact]
     public void PracticeMarksKeysAndEndsWithItsMessage()
@@ -131,7 +131,7 @@ public class PracticeTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J14: without a piano start only asks for one; stop, pause and resume, the accompaniment and metronome
+    // Without a piano start only asks for one; stop, pause and resume, the accompaniment and metronome
     // switches and back do what their buttons say.
     [Fact]
     public void PracticeButtonsStopPauseSwitchAndGoBack()
@@ -183,7 +183,7 @@ public class PracticeTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J15: the demonstration plays the piece (book 2's, of two rows) with the accompaniment and no keys, every note
+    // The demonstration plays the piece (book 2's, of two rows) with the accompaniment and no keys, every note
     // marked by itself, and comes back to practice by itself.
     [Fact]
     public void DemonstrationPlaysWithoutInputAndEndsByItself()
@@ -210,7 +210,7 @@ public class PracticeTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J16: homework practice records while it plays, ends with the right and wrong counts, the recording's arrival
+    // Homework practice records while it plays, ends with the right and wrong counts, the recording's arrival
     // enables commit, commit uploads it and shows the new progress, and back goes to the homework list.
     [Fact]
     public void HomeworkRecordsCountsAndCommitsTheRecording()

@@ -88,7 +88,7 @@ public class ScorePracticeTests
         }, 25));
     }
 
-    // J17: a homework piece: the score drawn by DrawScrore, counted in, played with tone checking, the notes coloured
+    // A homework piece: the score drawn by DrawScrore, counted in, played with tone checking, the notes coloured
     // by their verdict, the score scrolled to its top, paused and resumed, and at the end the end panel with the right
     // and wrong counts.
     [Fact]
@@ -131,7 +131,7 @@ public class ScorePracticeTests
         Assert.Empty(Host.Exceptions);
     }
 
-    // J17: homework without a piano says so and does not start; the accompaniment and metronome switches; with a
+    // Homework without a piano says so and does not start; the accompaniment and metronome switches; with a
     // piano, stop during the count-in.
     [Fact]
     public void HomeworkWithoutPianoDoesNotStart()
@@ -158,7 +158,7 @@ public class ScorePracticeTests
         Assert.Equal("开始-滑动", control.btnStart.GetComponent<Image>().sprite.name);
     }
 
-    // J17: a classroom lesson (book 2's course, loaded from Resources) starts 8 s after the teacher's start without a
+    // A classroom lesson (book 2's course, loaded from Resources) starts 8 s after the teacher's start without a
     // piano, disables its buttons, shows each row of its score (two rows of four measures, 250 apart, here only 100
     // below the first) while it is played and at its end sends the interaction-complete request.
     [Fact]
@@ -200,7 +200,7 @@ public class ScorePracticeTests
         }
     }
 
-    // J21: a note mark's correct, wrong, upcoming and normal looks; a quarter note turns red when clicked and turns
+    // A note mark's correct, wrong, upcoming and normal looks; a quarter note turns red when clicked and turns
     // its stem up or down.
     [Fact]
     public void NoteMarkColoursAndQuarterTurnsRed()

@@ -4,7 +4,7 @@ using Xunit;
 
 public class ToastTests
 {
-    // J33: the toast slides in under the named canvas, stays, slides out and hides.
+    // The toast slides in under the named canvas, stays, slides out and hides.
     [Fact]
     public void ToastSlidesInStaysAndSlidesOut()
     {
@@ -29,7 +29,7 @@ public class ToastTests
         Assert.Null(AppHost.Toast());
     }
 
-    // J33: the debug panel prepends what it is given.
+    // The debug panel prepends what it is given.
     [Fact]
     public void DebugPanelPrependsOutput()
     {

@@ -131,7 +131,6 @@ namespace UnityEngine.UI
     {
         public bool interactable { get; set; } = true;
 
-        // A touch reaches it only while it is active, enabled and interactable.
         // Selects it in the current EventSystem, if there is one.
         public virtual void Select()
         {
@@ -139,6 +138,7 @@ namespace UnityEngine.UI
                 EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
+        // A touch reaches it only while it is active, enabled and interactable.
         internal bool Clickable { get { return gameObject.activeInHierarchy && enabled && interactable; } }
     }
 
