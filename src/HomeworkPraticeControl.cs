@@ -204,10 +204,10 @@ public class HomeworkPraticeControl : MonoBehaviour
     private IEnumerator StartPlay()
     {
         //wait until 8s
-        double temp = 0;
-        while (temp < 8000)
+        double elapsedMs = 0;
+        while (elapsedMs < 8000)
         {
-            temp = (DateTime.Now - InteractionController.instance.musicPlayStartTime).TotalMilliseconds;
+            elapsedMs = (DateTime.Now - InteractionController.instance.musicPlayStartTime).TotalMilliseconds;
             yield return new WaitForEndOfFrame();
         }
         OnBtnStart();
@@ -583,7 +583,7 @@ public class HomeworkPraticeControl : MonoBehaviour
 
         RectTransform rtScore = GameObject.Find("panelScore").GetComponent<RectTransform>();
         //曲谱滚动
-        float posY = ((psItem.idxMeasure + 3) / 4 - 1) * (140 + (currentScore.GetStaves() - 1) * 110);
+        float posY = ((psItem.idxMeasure + 3) / 4 - 1) * (DrawScrore.STAFF_HEIGHT + (currentScore.GetStaves() - 1) * DrawScrore.STAFF_SPACE);
         if (posY > scrollRT.rect.height - rtScore.rect.height)
         {
             posY = scrollRT.rect.height - rtScore.rect.height;

@@ -65,7 +65,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 	public static int MIN_CHECK_TIME = 400;
 
 	private float t0;
-	private float t00;
+	private float pressDeadline;
 	private float t1;
 	private float t2;
 	private float t3;
@@ -123,7 +123,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 		if (t0 < 0) {
 			t0 = 0;
 		}
-		t00 = timeFromStart + duration * (0.6f + pc.LevelFactor);
+		pressDeadline = timeFromStart + duration * (0.6f + pc.LevelFactor);
 		t1 = timeFromStart + duration * pc.LevelFactor;
 		beginAutoTime = timeFromStart - duration * 0.1f;
 		endAutoTime = timeFromStart + duration * 0.8f;
@@ -169,7 +169,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 	/// </summary>
 	void CheckNote()
 	{
-		if (pc.CheckFlags == 0) {
+		if (pc.CheckFlags == (int)PlayControl.CHECK_FLAG.TONE) {
 			CheckNoteTone();
 		} else {
 			CheckNoteTime();
@@ -441,7 +441,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 							}
 						}
 					}
-					if (pc.TimeLine < t00)
+					if (pc.TimeLine < pressDeadline)
 					{
 						_toneFault = false;
 						SetNoteStatus(_toneFault);
@@ -489,7 +489,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 					}
 					else
 					{
-                        if (pc.TimeLine > t00)
+                        if (pc.TimeLine > pressDeadline)
 						{
 							_toneFault = true;
 							SetNoteStatus(_toneFault);
@@ -537,7 +537,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 		{
 			_toneFault = false;
 		}
-		else if (pc.CheckFlags == 0)
+		else if (pc.CheckFlags == (int)PlayControl.CHECK_FLAG.TONE)
 		{
 			info.scoreRate = 1.0f;
 		}
@@ -546,7 +546,7 @@ public class NoteObject : UnityEngine.MonoBehaviour
 			float tFactor = duration * (0.9f - pc.LevelFactor * 2) - PRE_TIME_MS;
 			if (tFactor > 0)
 			{
-				info.scoreRate = ((float)pressedTime) / ((float)tFactor);
+				info.scoreRate = pressedTime / tFactor;
 				if (info.scoreRate > 1.0f)
 				{
 					info.scoreRate = 1.0f;

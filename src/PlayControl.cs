@@ -113,7 +113,7 @@ public class PlayControl {
         _waitStatus = WAIT_STATUS.NOWAIT;
 
         _currentTimeInMS = 0;
-        _startTime = (int)Mathf.RoundToInt(Time.time * 1000);
+        _startTime = Mathf.RoundToInt(Time.time * 1000);
         _midiStreamSynthesizer = synUtil.GetSynthesizer();
 
         _pcNotePrefab = NoteCtrlPre;
@@ -162,7 +162,7 @@ public class PlayControl {
 
         _midiStreamSynthesizer = synUtil.GetSynthesizer();
         _currentTimeInMS = 0;
-        _startTime = (int)Mathf.RoundToInt(Time.time * 1000);
+        _startTime = Mathf.RoundToInt(Time.time * 1000);
 
         _pcNotePrefab = NoteCtrlPre;
 
@@ -263,12 +263,12 @@ public class PlayControl {
     {
         if (_playState == PLAY_STATE.READY)
         {
-            _startTime = (int)Mathf.RoundToInt(Time.time * 1000);
+            _startTime = Mathf.RoundToInt(Time.time * 1000);
             _currentTimeInMS = 0;
         }
         else if (_playState == PLAY_STATE.STOP)
         {
-            _startTime += ((int)Mathf.RoundToInt(Time.time * 1000) - _pauseTime); 
+            _startTime += (Mathf.RoundToInt(Time.time * 1000) - _pauseTime); 
         }
         this._isPlaying = true;
     }
@@ -291,14 +291,14 @@ public class PlayControl {
         }
         else
         {
-            _pauseTime = (int)Mathf.RoundToInt(Time.time * 1000);
+            _pauseTime = Mathf.RoundToInt(Time.time * 1000);
         }
     }
 
     public void Reset()
     {
         Stop();
-        this._startTime = (int)Mathf.RoundToInt(Time.time * 1000);
+        this._startTime = Mathf.RoundToInt(Time.time * 1000);
 
         if (_score != null)
         {
@@ -420,8 +420,8 @@ public class PlayControl {
                 }
             }
             
-            pc.duration = (int)((_dbNotes[noteID - 1].duration / _divisions) * (float)_quarterSpeedInMS) - 1;
-            pc.timeFromStart = (int)((_dbTimeline[i].tick / _divisions) * (float)_quarterSpeedInMS);
+            pc.duration = (int)((_dbNotes[noteID - 1].duration / _divisions) * _quarterSpeedInMS) - 1;
+            pc.timeFromStart = (int)((_dbTimeline[i].tick / _divisions) * _quarterSpeedInMS);
             if (pc.isChord && pc.prev != null)
             {
                 pc.duration = pc.prev.duration;
@@ -451,7 +451,7 @@ public class PlayControl {
 
         this.staves.Add(noteObjectStaff1);
         this.staves.Add(noteObjectStaff2);
-        Debug.Log("DB曲谱总长：" + (float)_totalTime / 1000.0f);
+        Debug.Log("DB曲谱总长：" + _totalTime / 1000.0f);
         return true;
     }
 
@@ -824,7 +824,7 @@ public class PlayControl {
                 break;
         }
 
-        markOffsetY += ((float)(note.octave - note.octaveShift - 4)) * unitWidth * 3.5f;
+        markOffsetY += (note.octave - note.octaveShift - 4) * unitWidth * 3.5f;
         return markOffsetY;
     }
 
@@ -891,7 +891,7 @@ public class PlayControl {
                     {
                         npc.isRest = true;
                     }
-                    npc.duration = (int)(float.Parse(note.duration) / _divisions * (float)_quarterSpeedInMS) - 1;
+                    npc.duration = (int)(float.Parse(note.duration) / _divisions * _quarterSpeedInMS) - 1;
                     if (npc.isChord)
                     {
                         npc.duration = preNote.duration;
@@ -914,7 +914,7 @@ public class PlayControl {
                     }
                     if (measure.backupID == noteIndex)
                     {
-                        finePos -= (int)(((float.Parse(measure.backupDuration) / _divisions) * (float)_quarterSpeedInMS));
+                        finePos -= (int)(((float.Parse(measure.backupDuration) / _divisions) * _quarterSpeedInMS));
                     }
 
                     preNoteControl = npc;
@@ -971,7 +971,7 @@ public class PlayControl {
             break;
         }
         preNoteControl.isLastNote = true;
-        Debug.Log("曲谱总长：" + (float)_totalTime / 1000.0f);
+        Debug.Log("曲谱总长：" + _totalTime / 1000.0f);
         return true;
     }
 

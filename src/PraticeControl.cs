@@ -201,12 +201,12 @@ public class PraticeControl : MonoBehaviour
 
         // mp3
         var mp3Url = "file://" + resourcePath.mp3Path;
-        WWW www5 = new WWW(mp3Url);
-        while (!www5.isDone)
+        WWW mp3Www = new WWW(mp3Url);
+        while (!mp3Www.isDone)
         {
         }
-        audioSource.clip = www5.GetAudioClip();
-        www5.Dispose();
+        audioSource.clip = mp3Www.GetAudioClip();
+        mp3Www.Dispose();
 
         // png
         for (var i = 0; i < resourcePath.pngList.Count; i++)
@@ -328,7 +328,7 @@ public class PraticeControl : MonoBehaviour
             if (lastSystemCount > 1)
             {
                 // 乘积系统位置只算到top_y为0的测量段的第一个，后面+基础高度即可
-                var idxPrevMeasure = (int)(measureNum - firstMeasureNum - 1);
+                var idxPrevMeasure = measureNum - firstMeasureNum - 1;
                 while (dbMeasure[idxPrevMeasure].system >= lastSystemCount)
                 {
                     idxPrevMeasure--;
@@ -966,7 +966,7 @@ public class PraticeControl : MonoBehaviour
         }
         GameObject tmpGo = Resources.Load("Prefab/PlayControl/imgScorePng") as UnityEngine.GameObject;
         tmpGo = Instantiate(tmpGo);
-        RawImage tmpPng = (RawImage)tmpGo.GetComponent<RawImage>();
+        RawImage tmpPng = tmpGo.GetComponent<RawImage>();
         tmpPng.texture = www.texture;
         tmpPng.gameObject.SetActive(false);
         tmpGo.transform.SetParent(ImagePanl.transform);

@@ -235,12 +235,12 @@ public class ConfigDataHandle : MonoBehaviour
     /// <returns></returns>
     public CourseData LoadCouseData(int book, int courseIndex)
     {
-        string p = string.Format("{0:d2}", book);
-		string q = string.Format("{0:d2}", courseIndex);
-		string s = "/Config" + p + q + "/Config";
+        string bookNum = string.Format("{0:d2}", book);
+		string courseNum = string.Format("{0:d2}", courseIndex);
+		string configPath = "/Config" + bookNum + courseNum + "/Config";
 
 		string data = string.Empty;
-		string path = Application.persistentDataPath + s + ".txt";
+		string path = Application.persistentDataPath + configPath + ".txt";
 
 		System.IO.FileInfo fileInfo = new System.IO.FileInfo (path);
 		if (fileInfo.Exists) {
@@ -254,7 +254,7 @@ public class ConfigDataHandle : MonoBehaviour
         {
 			if ((book == 1 && courseIndex == 1) ||  ( GlobalDataHandle.SelectedMusicNotice.type == PRATICE_TYPE.INTERACTION))
 			{
-				path = "ConfigFile" + s;
+				path = "ConfigFile" + configPath;
 
 				TextAsset textAsset = Resources.Load<TextAsset>(path);
 
@@ -380,10 +380,10 @@ public class ScoreDatabase{
 	{
 		OpenDB("URI=file:" + filepath);
 	}
-	public void OpenDB(string p)
+	public void OpenDB(string connectionString)
 	{
 		try {
-			dbConnection = new Mono.Data.Sqlite.SqliteConnection(p);
+			dbConnection = new Mono.Data.Sqlite.SqliteConnection(connectionString);
 			dbConnection.Open ();
 			Debug.Log ("Connected to db");
 		} catch(System.Exception e) {
