@@ -62,10 +62,10 @@ public class ChoiceChildController : MonoBehaviour {
             GameObject.Destroy(childObjList[i]);
         }
         childObjList.Clear();
-        float contentWidth = (count / 2 + 1)  * 500;
+        float contentHeight = (count / 2 + 1)  * 500;
 
         RectTransform rect = Content.GetComponent<RectTransform>();
-        Content.GetComponent<RectTransform>().sizeDelta = new Vector2(rect.rect.width, contentWidth);
+        Content.GetComponent<RectTransform>().sizeDelta = new Vector2(rect.rect.width, contentHeight);
     }
 
     private void ChoiceChild(JsonData childData)

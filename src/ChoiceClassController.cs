@@ -68,14 +68,14 @@ public class ChoiceClassController : MonoBehaviour
     {
         ResetContent(classMap.Count);
         int count = classMap.Keys.Count;
-        string[] uidList = new string[count];
-        classMap.Keys.CopyTo(uidList, 0);
+        string[] keys = new string[count];
+        classMap.Keys.CopyTo(keys, 0);
         Debug.Log("class count = " + classMap.Count);
         for (int i = 0; i < count; i++)
         {
-            if(classMap.ContainsKey(uidList[i]))
+            if(classMap.ContainsKey(keys[i]))
             {
-                JsonData data = classMap[uidList[i]];
+                JsonData data = classMap[keys[i]];
                 Debug.Log("show class");
                 GameObject go = Resources.Load("Prefab/ClassItem") as GameObject;
                 go = GameObject.Instantiate(go);

@@ -16,9 +16,9 @@ public class HeartBeatThread
     public void StartSendHeartBeat(Socket _socket)
     {
         socket = _socket;
-        Thread _receiveThread = new Thread(new ThreadStart(SendHeartBeat));
-        _receiveThread.IsBackground = true;
-        _receiveThread.Start();
+        Thread _heartBeatThread = new Thread(new ThreadStart(SendHeartBeat));
+        _heartBeatThread.IsBackground = true;
+        _heartBeatThread.Start();
     }
 
 

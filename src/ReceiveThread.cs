@@ -97,7 +97,7 @@ public class ReceiveThread
 
         int msgSize = BitConverter.ToInt32(size, 0);
         int sendSocketKey = BitConverter.ToInt32(send, 0);
-        int myTargetIP = BitConverter.ToInt32(target, 0);
+        int targetSocketKey = BitConverter.ToInt32(target, 0);
 
         if (msgSize < 0)
         {
@@ -106,11 +106,11 @@ public class ReceiveThread
 
         byte[] message = ReceiveBody(msgSize);
 
-        CommandMessage cmdMessage = new CommandMessage(cmd[0], cmd[1], cmd[2], myTargetIP, sendSocketKey, msgSize, message);
+        CommandMessage cmdMessage = new CommandMessage(cmd[0], cmd[1], cmd[2], targetSocketKey, sendSocketKey, msgSize, message);
 
         if (cmd[0] != ServerDefine.SER_HEARTBEAT)
         {
-            Debug.Log("server = " + cmd[0] + " head = " + cmd[1] + " cmd = " + cmd[2] + " sendSocketKey = " + sendSocketKey + " target = " + myTargetIP + " size = " + msgSize);
+            Debug.Log("server = " + cmd[0] + " head = " + cmd[1] + " cmd = " + cmd[2] + " sendSocketKey = " + sendSocketKey + " target = " + targetSocketKey + " size = " + msgSize);
         }
 
         try

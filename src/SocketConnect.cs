@@ -108,9 +108,9 @@ public class SocketConnect : MonoBehaviour {
 
     void StartSocketConnect()
     {
-        Thread _receiveThread = new Thread(new ThreadStart(CreateSocket));
-        _receiveThread.IsBackground = true;
-        _receiveThread.Start();
+        Thread _connectThread = new Thread(new ThreadStart(CreateSocket));
+        _connectThread.IsBackground = true;
+        _connectThread.Start();
     }
 
     void CreateSocket()
