@@ -84,7 +84,7 @@ public class BTConnectPanel : MonoBehaviour {
 		foreach(GameObject item in allObj){
 			Destroy(item);
 		}
-		RectTransform rt = (RectTransform)scrollContent.GetComponent<RectTransform>();
+		RectTransform rt = scrollContent.GetComponent<RectTransform>();
 		Vector2 size = new Vector2();
 		size.x = 0f;
 		size.y = 50;
@@ -147,7 +147,7 @@ public class BTConnectPanel : MonoBehaviour {
 			txtNodeviceFound.gameObject.SetActive(true);
 		}else{
 			float _y = -60f;
-			RectTransform rt = (RectTransform)scrollContent.GetComponent<RectTransform>();
+			RectTransform rt = scrollContent.GetComponent<RectTransform>();
 			Vector2 size = new Vector2();
 			size.x = 0f;
 			// Rows start 60 below the top and sit 80 apart. Two devices are placed at -60 and
@@ -156,17 +156,17 @@ public class BTConnectPanel : MonoBehaviour {
 			rt.sizeDelta = size;
 			scrollContent.SetActive(true);
 			foreach(btInfo item in btDeviceList.list){
-				GameObject newItem = GameObject.Instantiate(itemPrefab) as GameObject;
+				GameObject newItem = GameObject.Instantiate(itemPrefab);
 				newItem.transform.parent = scrollContent.transform;
 				newItem.tag = "BTITEM";
 				newItem.transform.localPosition = new Vector3(0f,_y,0f);
 				newItem.transform.localScale = new Vector3(1f,1f,1f);
 				_y-=80f;
 				
-				BlueToothItem blo = newItem.GetComponent<BlueToothItem>();
-				if(blo != null){
-					blo.txtDeviceName.text = item.name;
-					blo.mac = item.mac;
+				BlueToothItem btItem = newItem.GetComponent<BlueToothItem>();
+				if(btItem != null){
+					btItem.txtDeviceName.text = item.name;
+					btItem.mac = item.mac;
 				}
 			}
 		}

@@ -43,16 +43,16 @@ public class ConnectBtnController : MonoBehaviour {
     }
 
     private void refreshBtnStatus() {
-        Image img1 = gameObject.GetComponent<Button>().GetComponent<Image>();
+        Image btnImage = gameObject.GetComponent<Button>().GetComponent<Image>();
         conType = GlobalDataHandle.ConnectType;
         if (GlobalDataHandle.ConnectType != CommonInformation.ConnectType.NONE) {
-            if (img1 != null) {
-                img1.sprite = Resources.Load<Sprite>("Texture/CommonUI/BlueTooth/已连接");
+            if (btnImage != null) {
+                btnImage.sprite = Resources.Load<Sprite>("Texture/CommonUI/BlueTooth/已连接");
             }
             
         } else {
-            if (img1 != null) {
-                img1.sprite = Resources.Load<Sprite>("Texture/CommonUI/BlueTooth/未连接");
+            if (btnImage != null) {
+                btnImage.sprite = Resources.Load<Sprite>("Texture/CommonUI/BlueTooth/未连接");
             }
         }    
     }

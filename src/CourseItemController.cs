@@ -90,9 +90,9 @@ public class CourseItemController : MonoBehaviour {
     {
         try
         {
-            JsonData bucket = data["result"];
-            Debug.Log(bucket.ToString());
-            if (int.Parse(bucket.ToString()) == 0)
+            JsonData result = data["result"];
+            Debug.Log(result.ToString());
+            if (int.Parse(result.ToString()) == 0)
             {
                 //不需要更新,关闭进度条,据需要的配置
                 OpenCourseInfoScene();

@@ -198,10 +198,8 @@ public class KbdReciver : MonoBehaviour {
 	// 如：1,44,0,44, 表示第44个键按下后松开</param>
 	public void GetKeyboardMessage( string msg ) {
 
-		string t_msg = msg;
-
 		// 1,44,0,44,
-		string[ ] t_splitArray = t_msg.Split( ',' );
+		string[ ] t_splitArray = msg.Split( ',' );
 		float t = Time.time;
 		for( int i = 0; i < t_splitArray.Length / 2; i++ )
 		{

@@ -23,8 +23,8 @@ public class MusicResourcePath
         path.dbPath = folderPath + ".db";
 		int pngindex = 1;
 		while (true) {
-			string temp = string.Format ("{0:d2}", pngindex);
-			string tempPath = folderPath + "_" + temp + ".png";
+			string pngNumber = string.Format ("{0:d2}", pngindex);
+			string tempPath = folderPath + "_" + pngNumber + ".png";
 			if (Tool.CheckFile (tempPath)) {
 				path.pngList.Add (tempPath);
 				pngindex++;

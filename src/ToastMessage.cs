@@ -77,7 +77,7 @@ public class ToastMessage : MonoBehaviour {
 		if(instance == null)
 		{
 			GameObject obj = Resources.Load("UIPrefab/ToastMessage") as GameObject;
-			obj = GameObject.Instantiate(obj) as GameObject;
+			obj = GameObject.Instantiate(obj);
 			GameObject canvasObj = GameObject.Find(canvasName);
 			// Without that canvas nothing is shown and instance stays null, so the next call tries
 			// again.

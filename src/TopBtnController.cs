@@ -58,14 +58,14 @@ public class TopBtnController : UnitySingleton<TopBtnController> {
             return;
         }
         JsonData name = jd["name"];
-        JsonData ck = jd["classroom"];
+        JsonData classroom = jd["classroom"];
 
-        JsonData ckn = ck["name"];
+        JsonData className = classroom["name"];
 
         NameText.text = "姓名：" + name.ToString();
-        ClassText.text = ckn.ToString();
+        ClassText.text = className.ToString();
 
         GlobalDataHandle.CurLoginUser = name.ToString();
-        GlobalDataHandle.CurLoginUserClass = ckn.ToString();
+        GlobalDataHandle.CurLoginUserClass = className.ToString();
     }
 }

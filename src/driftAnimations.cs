@@ -44,20 +44,20 @@ public class DriftAnimations : MonoBehaviour
 
 	void updatePosition()
 	{
-		Vector3 tmp = this.transform.localPosition;
-		if (tmp.x > targetPoint.x) {
-			tmp.x -= Mathf.Min (speed, tmp.x - targetPoint.x);
-		} else if (tmp.x < targetPoint.x) {
-			tmp.x += Mathf.Min (speed, targetPoint.x - tmp.x);
+		Vector3 pos = this.transform.localPosition;
+		if (pos.x > targetPoint.x) {
+			pos.x -= Mathf.Min (speed, pos.x - targetPoint.x);
+		} else if (pos.x < targetPoint.x) {
+			pos.x += Mathf.Min (speed, targetPoint.x - pos.x);
 		}
-		if (tmp.y > targetPoint.y) {
-			tmp.y -= Mathf.Min (speed, tmp.y - targetPoint.y);
-		} else if (tmp.y < targetPoint.y) {
-			tmp.y += Mathf.Min (speed, targetPoint.y - tmp.y);
+		if (pos.y > targetPoint.y) {
+			pos.y -= Mathf.Min (speed, pos.y - targetPoint.y);
+		} else if (pos.y < targetPoint.y) {
+			pos.y += Mathf.Min (speed, targetPoint.y - pos.y);
 		}
 
-		this.transform.localPosition = tmp;
-		if (tmp.x == targetPoint.x && tmp.y == targetPoint.y) {
+		this.transform.localPosition = pos;
+		if (pos.x == targetPoint.x && pos.y == targetPoint.y) {
 			moveIng = false;
 		} else {
 			Invoke ("updatePosition",0.1f);
