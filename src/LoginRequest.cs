@@ -54,27 +54,30 @@ public class LoginRequest : UnitySingleton<LoginRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = wwwData.error == null ? JsonMapper.ToObject(wwwData.text) : null;
-            JsonData stateData = jd == null ? null : jd["state"];
             if(wwwData.error != null)
             {
                 Debug.Log("数据请求错误");
             }
-            else if (stateData.ToString() == "1")
+            else
             {
-                Debug.Log("Success");
-                GlobalDataHandle.getUserPreferenceUtil.SetUserInfo(name, password);
-                string token = jd["token"].ToString();
-                GlobalDataHandle.Token = token;
-              
-            }
-            else if (stateData.ToString() == "0")
-            {
-                Debug.Log("Faild");
-            }
-            else if (stateData.ToString() == "2")
-            {
-                Debug.Log("用户名或密码错误");
+                jd = JsonMapper.ToObject(wwwData.text);
+                JsonData stateData = jd["state"];
+                if (stateData.ToString() == "1")
+                {
+                    Debug.Log("Success");
+                    GlobalDataHandle.getUserPreferenceUtil.SetUserInfo(name, password);
+                    string token = jd["token"].ToString();
+                    GlobalDataHandle.Token = token;
+                  
+                }
+                else if (stateData.ToString() == "0")
+                {
+                    Debug.Log("Faild");
+                }
+                else if (stateData.ToString() == "2")
+                {
+                    Debug.Log("用户名或密码错误");
+                }
             }
         }
         if (RequestCallBack != null)

@@ -31,17 +31,19 @@ public class MusicPracticeRequest : UnitySingleton<MusicPracticeRequest>
         JsonData jd = null;
         if (wwwData.isDone)
         {
-            jd = wwwData.error == null ? JsonMapper.ToObject(wwwData.text) : null;
-            JsonData stateData = jd == null ? null : jd["state"];
-
             if (wwwData.error != null)
             {
                 Debug.Log("数据请求错误 MusicPracticeRequest");
                 jd = null;
             }
-            else if (stateData.ToString() == "1")
+            else
             {
-                Debug.Log("Success MusicPracticeRequest");
+                jd = JsonMapper.ToObject(wwwData.text);
+                JsonData stateData = jd["state"];
+                if (stateData.ToString() == "1")
+                {
+                    Debug.Log("Success MusicPracticeRequest");
+                }
             }
         }
         if (RequestCallBack != null)

@@ -60,17 +60,19 @@ public class UserInfoRequest : UnitySingleton<UserInfoRequest>
         if (wwwData.isDone)
         {
             requestBack = true;
-            jd = wwwData.error == null ? JsonMapper.ToObject(wwwData.text) : null;
-            JsonData stateData = jd == null ? null : jd["state"];
-
             if (wwwData.error != null)
             {
                 Debug.Log("数据请求错误 UserInfoRequest");
                 jd = null;
             }
-            else if (stateData.ToString() == "1")
+            else
             {
-                Debug.Log("Success UserInfoRequest");
+                jd = JsonMapper.ToObject(wwwData.text);
+                JsonData stateData = jd["state"];
+                if (stateData.ToString() == "1")
+                {
+                    Debug.Log("Success UserInfoRequest");
+                }
             }
         }
         if (RequestCallBack != null)
